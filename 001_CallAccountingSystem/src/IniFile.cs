@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 /// This wraps the Win32 private-profile API. Every call opens the file at the given path, and a
 /// path without a directory is resolved by Windows, not the current directory.
 /// </summary>
-public class IniFile
+public partial class IniFile
 {
     // path
     public string path;   // ini file path
@@ -15,14 +15,7 @@ public class IniFile
     #region " IniFile methods "
 
     // IniWritePrivateProfileString() /Win32 API signature.  
-    [DllImport("kernel32")]
-    private static extern long WritePrivateProfileString(string section,
-                string key, string val, string filePath);
     // GetPrivateProfileString() /Win32 API signature.           
-    [DllImport("kernel32")]
-    private static extern int GetPrivateProfileString(string section,
-                 string key, string def, StringBuilder retVal,
-            int size, string filePath); 
     #endregion
 
     #region " Construct "

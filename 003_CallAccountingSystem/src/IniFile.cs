@@ -5,7 +5,7 @@ using System.IO;
 
 //All the ini reading and writing methos are defined here
 
-public class IniFile
+public partial class IniFile
 {
     /// <summary>
     /// Full path of the INI file, passed straight to the Win32 profile APIs. A bare file name is
@@ -16,18 +16,10 @@ public class IniFile
    
 
     //Import system method to read and write ini file
-    [DllImport("kernel32")]
-    private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
-
-
     /// <summary>
     /// Reads at most size - 1 characters into retVal. A missing section or key gives the default
     /// passed in.
     /// </summary>
-    [DllImport("kernel32")]
-
-    private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
-
     public IniFile(string INIPath) //constructor
     {
         path = INIPath;

@@ -133,7 +133,7 @@ namespace CallAccountingSystem
 		/// Full path of the SQLite file next to the executable. It is used after "Data Source=" in
 		/// connection strings.
 		/// </summary>
-		public static string dbConnString = Application.StartupPath + "\\cas.db";
+		public static string dbConnString = ConstantValue.databasePath;
 
 		/// <summary>
 		/// The member name, minus its underscore, is the baud rate itself. The database stores the
@@ -220,7 +220,7 @@ namespace CallAccountingSystem
             // reports that it has started.
             if (!Expired())
             {
-                IniFile limitation = new IniFile(Application.StartupPath + "\\Limitation.ini");
+                IniFile limitation = new IniFile(ConstantValue.INIPath);
 
                 Settings setting = new Settings();
                 // Emergency number and SMDR date format are loaded before the limits. They are

@@ -35,7 +35,7 @@ namespace CallAccountingSystem
             double flatCharge, flatDuration, unitCharge, unitDuration;
             // The connection is always disposed in the finally block below, even when a lookup
             // throws part way through.
-            SQLiteConnection conn = new SQLiteConnection("Data Source=" + Application.StartupPath + "\\cas.db");
+            SQLiteConnection conn = new SQLiteConnection("Data Source=" + ConstantValue.databasePath);
             
             try
             {            

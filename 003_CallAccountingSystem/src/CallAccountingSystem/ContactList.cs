@@ -65,9 +65,7 @@ namespace CallAccountingSystem
             objLog.Debug("Find name", "GetContactSection", "74", "Value reveiced --> PBX Number: " + PBXId);
             objLog.Debug("Find name", "GetContactSection", "75", "Value reveiced --> Extension: " + exten);
 
-            // Opens cas.db next to the executable, not ConstantValue.databasePath as the other
-            // lookups do.
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + System.Windows.Forms.Application.StartupPath + "\\cas.db"))
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
             {
                 using (SQLiteCommand local_cmd = conn.CreateCommand())
                 {

@@ -112,7 +112,7 @@ namespace CallAccountingSystem
         private bool determineHoliday(int PBXNo)
         {
             //取得固定假日
-            using (SQLiteConnection cnn = new SQLiteConnection("Data Source=" + System.Windows.Forms.Application.StartupPath + "\\cas.db"))
+            using (SQLiteConnection cnn = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
             {
                 try
                 {

@@ -296,9 +296,9 @@ namespace CallAccountingSystem
             int EFC = 0;            // Expire file content
 
             //If the CAS.DAT file exists, try reading the binary file content 
-            if (File.Exists(Application.StartupPath + "\\CAS.DAT"))
+            if (File.Exists(ConstantValue.startupPath + "\\CAS.DAT"))
             {
-                FileStream fs = File.OpenRead(Application.StartupPath + "\\CAS.DAT");
+                FileStream fs = File.OpenRead(ConstantValue.startupPath + "\\CAS.DAT");
                 BinaryReader objReader = new BinaryReader(fs);
                 try
                 {
@@ -322,7 +322,7 @@ namespace CallAccountingSystem
             {
                 // On first run, the file is created from ConstantValue.expireDate. EFC stays 0 for
                 // this call, so the date is taken from 123456789 itself.
-                FileStream fs = File.Create(Application.StartupPath + "\\CAS.DAT");
+                FileStream fs = File.Create(ConstantValue.startupPath + "\\CAS.DAT");
                 BinaryWriter objWriter = new BinaryWriter(fs);
                 objWriter.Write(ConstantValue.expireDate);
 

@@ -17,7 +17,7 @@ namespace CallAccountingSystem
         /// </summary>
         public LeadingNo(String OPE,int tableNo,String phoneNo,int PBXNo)
         {
-            using (SQLiteConnection cnn = new SQLiteConnection("Data Source=" + System.Windows.Forms.Application.StartupPath + "\\cas.db"))
+            using (SQLiteConnection cnn = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
             {
                 using (SQLiteCommand cmd = cnn.CreateCommand())
                 {
