@@ -23,7 +23,7 @@ namespace IxmeNo
                 HELP_FILE_FR = "Call_Charge_Calculation_Help-FR.pdf";
                 HELP_FILE_IT = "Call_Charge_Calculation_Help-IT.pdf";
                 HELP_FILE_US = "Call_Charge_Calculation_Help-US.pdf";
-                DB_PWD = "DB_PASSWORD_PLACEHOLDER";
+                DB_PWD = "1234";
                 CSV_FILENAME_FORMAT = "yyyyMMddHHmmss";
             }
             catch
