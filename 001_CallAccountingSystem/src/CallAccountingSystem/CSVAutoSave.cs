@@ -233,7 +233,7 @@ namespace CallAccountingSystem
 			DateTime cTime = DateTime.FromFileTimeUtc(long.Parse(objTempDataRow["DateTime"].ToString()));
 			string pFormat = "";
             objSettings.GetSMDRDateFormat();
-            int SMDRDateFormat = objSettings.SMDRDateFormat;
+            int SMDRDateFormat = Settings.SMDRDateFormat;
             // Formats 0 to 3 only change the order of day, month and year. hh:mmtt is a 12-hour
             // clock with an AM/PM designator.
             switch (SMDRDateFormat)
