@@ -167,8 +167,8 @@ namespace CallAccountingSystem
                                     cmd.ExecuteNonQuery();
                                 }
                                 trans.Commit();
-                                mySQLiteDataAdapter.Dispose();
                                 commandBuilder.Dispose();
+                                mySQLiteDataAdapter.Dispose();
                                 trans.Dispose();
                                 cmd.Dispose();
                             }

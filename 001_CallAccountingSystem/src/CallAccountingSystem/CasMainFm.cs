@@ -1707,8 +1707,8 @@ namespace CallAccountingSystem
                         objAdaptor.Update(objTable.Select(null, null, DataViewRowState.ModifiedCurrent));
                         objAdaptor.Update(objTable.Select(null, null, DataViewRowState.Added));
                         Transact.Commit();
-                        objAdaptor.Dispose();
                         objCommandBuilder.Dispose();
+                        objAdaptor.Dispose();
                         objLog.Debug("Main Screen", "objAutoSaveTimer_Tick", "1235", "Updated autosave time to " + saveTime.ToString());
                     }//using
                 }

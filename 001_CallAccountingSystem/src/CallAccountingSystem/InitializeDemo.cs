@@ -142,9 +142,9 @@ namespace CallAccountingSystem
 
                         // These are disposed only on success. On failure they are left to the
                         // garbage collector.
+                        builder.Dispose();
                         ada.Dispose();
                         ds.Dispose();
-                        builder.Dispose();
                     }
                 }
                 catch (SQLiteException ex)
