@@ -622,8 +622,8 @@ namespace CallAccountingSystem
                     if (data[i].IndexOf("Disconnect") != -1)
                     {
                         Multilingual objMultilingual = new Multilingual();
-                        // Fields are separated by '^'. Field 1 is the exchange name that replaces
-                        // "(X)" in the text.
+                        // Fields are separated by '^'. Field 1 is the PBX_Number of the slot that
+                        // replaces "(X)" in the text.
                         String[] disconnectData = data[i].Split('^');
                         MessageBox.Show(objMultilingual.GetText("Unable to connect to PBX (X). Please check connection parameters.",
                             "Unable to connect to PBX (X). Please check connection parameters.").Replace("(X)", disconnectData[1]),
@@ -1080,8 +1080,8 @@ namespace CallAccountingSystem
                             objAdaptor.Update(objTable.Select(null, null, DataViewRowState.ModifiedCurrent));
                             objAdaptor.Update(objTable.Select(null, null, DataViewRowState.Added));
                             Transact.Commit();
-                            objAdaptor.Dispose();
                             objCommandBuilder.Dispose();
+                            objAdaptor.Dispose();
                         }//using
                     }// try
                     catch (SQLiteException objSQLEx)

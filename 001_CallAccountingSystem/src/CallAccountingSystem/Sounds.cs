@@ -5,12 +5,8 @@ namespace CallAccountingSystem
     /// <summary>
     /// this class is used to play sound.
     /// </summary>
-    public class Sounds
+    public partial class Sounds
     {
-        // play sound
-        [DllImport("WinMM.dll")]
-        public static extern bool PlaySound(string fname,int mod,int flag);
-
         Log objLog = new Log(ConstantValue.INIPath);     // log object
 
         #region " Sound option "
