@@ -763,6 +763,11 @@ namespace IxmeNo {
         }
         #endregion
 
+        public override string GetPath()
+        {
+            return Path;
+        }
+
         protected override void OnError(EventArgs e)
         {
             // Only request validation errors are redirected. Other errors go on to the normal
