@@ -18,7 +18,7 @@ namespace CallAccountingSystem
     /// <summary>
     /// Main Form for Call Accounting System
     /// </summary>
-    public class CasMainFm : System.Windows.Forms.Form
+    public partial class CasMainFm : System.Windows.Forms.Form
     {
         #region Variable Declartion
 
@@ -133,7 +133,7 @@ namespace CallAccountingSystem
         public CasMainFm()
         {
             // Cleared first so that closing the window before an explicit exit only hides the
-            // form; see Dispose and CasMainFm_FormClosed.
+            // form; see CasMainFm_FormClosing and CasMainFm_FormClosed.
             realClose = false;
             objLog.DebugHeader();
             objLog.Debug("Main Screen", "Constructor", "160", "Initializing main screen");
@@ -276,6 +276,7 @@ namespace CallAccountingSystem
             initializeCheckCassini();
             initializeCheckWinService();
 
+            this.FormClosing += new FormClosingEventHandler(CasMainFm_FormClosing);
             this.FormClosed += new FormClosedEventHandler(CasMainFm_FormClosed);
             this.SizeChanged += new EventHandler(CasMainFm_SizeChanged);
             this.Load += new EventHandler(CasMainFm_Load);
@@ -485,12 +486,6 @@ namespace CallAccountingSystem
                 this.Invoke(new updateIPHandler(updateIPAddr));
             }
         }
-
-        /// <summary>
-        /// Dll Import for Check IP changes
-        /// </summary>
-        [DllImport("IpHlpApi.DLL")]
-        private static extern int NotifyAddrChange(ref IntPtr Handle, IntPtr overlapped);
 
         /// <summary>
         /// Delegate for update of IP address
@@ -1471,8 +1466,8 @@ namespace CallAccountingSystem
                         objAdaptor.Update(objTable.Select(null, null, DataViewRowState.ModifiedCurrent));
                         objAdaptor.Update(objTable.Select(null, null, DataViewRowState.Added));
                         Transact.Commit();
-                        objAdaptor.Dispose();
                         objCommandBuilder.Dispose();
+                        objAdaptor.Dispose();
                     }//using
                 }
                 catch (SQLiteException objSQLException)
@@ -2212,6 +2207,19 @@ namespace CallAccountingSystem
                     dgvMain.Rows[i].Height = 22;
                 }
                 this.Focus();
+            }
+        }
+
+        /// <summary>
+        /// Closing the window before an explicit exit only hides it in the tray: the close is
+        /// cancelled, because the form's message loop would end with it.
+        /// </summary>
+        private void CasMainFm_FormClosing(Object sender, FormClosingEventArgs e)
+        {
+            if (!realClose)
+            {
+                e.Cancel = true;
+                this.Hide();
             }
         }
 

@@ -234,9 +234,9 @@ namespace CallAccountingSystem
 
             // The data file sits beside the executable. If it is missing, it is created and the
             // value is taken from ConstantValue.expireDate.
-            if (File.Exists(Application.StartupPath + "\\CAS.DAT"))
+            if (File.Exists(ConstantValue.startupPath + "\\CAS.DAT"))
             {
-                FileStream fs = File.OpenRead(Application.StartupPath + "\\CAS.DAT");
+                FileStream fs = File.OpenRead(ConstantValue.startupPath + "\\CAS.DAT");
                 BinaryReader reader = new BinaryReader(fs);
 
                 try
@@ -264,7 +264,7 @@ namespace CallAccountingSystem
             {
                 // The new file is written, but stored stays 0 in this call. The default date is
                 // returned until the next run reads the file.
-                FileStream fs = File.Create(Application.StartupPath + "\\CAS.DAT");
+                FileStream fs = File.Create(ConstantValue.startupPath + "\\CAS.DAT");
                 BinaryWriter writer = new BinaryWriter(fs);
                 writer.Write(ConstantValue.expireDate);
                 fs.Close();

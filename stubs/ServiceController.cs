@@ -1,0 +1,111 @@
+// Stand-in for the Windows service control manager as the desktop client uses it
+// (System.ServiceProcess.ServiceController: ServiceName, Status, Start, Stop); Mono's own
+// ServiceController throws NotImplementedException off Windows. Compiled into the client in its
+// namespace, so the client's `new ServiceController()` takes this class instead of the imported
+// one. It maps the two services the client controls to their hosts here, in the folder of the
+// client's exe:
+// - "CACallAccountWebServer" (the call-record service): `mono-service -l:CAS_WinService.lock
+//   -d:<folder> CAS_WinService.exe` with MONO_IOMAP=all; it runs while the process whose id
+//   mono-service writes to the lock file lives. Stop sends SIGTERM (OnStop), then SIGKILL.
+// - "UltiDev Cassini Web Server for ASP.NET 2.0" (the web site): `<folder>/web.sh start <folder>`,
+//   which runs while the site is served; Stop runs `web.sh stop <folder>`.
+// Status is Running while that process lives, Stopped otherwise. A service that does not start
+// gives InvalidOperationException, as ServiceController does.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.ServiceProcess;
+using System.Threading;
+
+namespace CallAccountingSystem
+{
+    public class ServiceController
+    {
+        private const string service = "CACallAccountWebServer";
+        private const string web = "UltiDev Cassini Web Server for ASP.NET 2.0";
+        private static readonly string lockFile = Path.Combine(ConstantValue.startupPath, "CAS_WinService.lock");
+        private static readonly string webScript = Path.Combine(ConstantValue.startupPath, "web.sh");
+        private static Process webHost;
+
+        [DllImport("libc")]
+        private static extern int kill(int pid, int sig);
+
+        public string ServiceName { get; set; }
+
+        public ServiceControllerStatus Status
+        {
+            get { return Pid() > 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped; }
+        }
+
+        public void Start()
+        {
+            if (ServiceName == service)
+            {
+                Run("mono-service", "-l:" + lockFile + " -d:" + ConstantValue.startupPath + " CAS_WinService.exe").WaitForExit();
+                // mono-service puts the service in the background; it has started once its id is
+                // in the lock file.
+                for (int i = 0; i < 100 && Pid() == 0; i++)
+                    Thread.Sleep(100);
+            }
+            else if (ServiceName == web && File.Exists(webScript))
+            {
+                webHost = Run("sh", webScript + " start " + ConstantValue.startupPath);
+            }
+            if (Pid() == 0)
+                throw new InvalidOperationException("Cannot start service " + ServiceName + " on computer '.'.");
+        }
+
+        public void Stop()
+        {
+            int pid = Pid();
+            if (pid == 0)
+                return;
+            if (ServiceName == service)
+            {
+                kill(pid, 15);
+                for (int i = 0; i < 20 && Pid() != 0; i++)
+                    Thread.Sleep(100);
+                if (Pid() != 0)
+                    kill(pid, 9);
+            }
+            else
+            {
+                Run("sh", webScript + " stop " + ConstantValue.startupPath).WaitForExit();
+                webHost.WaitForExit(5000);
+            }
+        }
+
+        private int Pid()
+        {
+            if (ServiceName == service)
+            {
+                try
+                {
+                    int pid = Convert.ToInt32(File.ReadAllLines(lockFile)[0].Trim());
+                    return File.ReadAllText("/proc/" + pid + "/cmdline").Contains("CAS_WinService.exe") ? pid : 0;
+                }
+                catch (Exception)
+                {
+                    return 0;
+                }
+            }
+            if (ServiceName == web)
+            {
+                Process host = webHost;
+                return host != null && !host.HasExited ? host.Id : 0;
+            }
+            throw new InvalidOperationException("Service " + ServiceName + " was not found on computer '.'.");
+        }
+
+        private static Process Run(string file, string arguments)
+        {
+            ProcessStartInfo startInfo = new ProcessStartInfo(file, arguments);
+            startInfo.UseShellExecute = false;
+            startInfo.WorkingDirectory = ConstantValue.startupPath;
+            startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(startInfo);
+        }
+    }
+}
