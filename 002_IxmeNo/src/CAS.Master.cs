@@ -621,6 +621,7 @@ namespace IxmeNo
                 {
                     sSession = myReader.GetValue(0).ToString();
                 }
+                myReader.Close();
                 myCmd.Dispose();
             }
             catch (SQLiteException)

@@ -589,7 +589,7 @@ namespace IxmeNo
                     logger.Error(ex.Source, ex.StackTrace, ex.Message);
                     // Busy and Locked mean another connection holds the database, so the user is
                     // asked to retry instead of being shown a general error.
-                    if (ex.ErrorCode == SQLiteErrorCode.Busy || ex.ErrorCode == SQLiteErrorCode.Locked)
+                    if (ex.ResultCode == SQLiteErrorCode.Busy || ex.ResultCode == SQLiteErrorCode.Locked)
                     {
                         iStatus = 2; //busy
                     }

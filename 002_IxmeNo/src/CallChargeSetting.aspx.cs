@@ -101,7 +101,7 @@ namespace IxmeNo
             }
             catch (SQLiteException e1)
             {
-                if (e1.ErrorCode == SQLiteErrorCode.Busy || e1.ErrorCode == SQLiteErrorCode.Locked)
+                if (e1.ResultCode == SQLiteErrorCode.Busy || e1.ResultCode == SQLiteErrorCode.Locked)
                 {
                     logger.Error(e1.Source, e1.StackTrace, e1.Message);                    
                 }                

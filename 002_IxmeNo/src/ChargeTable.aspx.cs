@@ -939,7 +939,7 @@ namespace IxmeNo
                 {
                     logger.Error(e.Source, e.StackTrace, e.Message);
                     //Different response depending on error code
-                    if ((e.ErrorCode == SQLiteErrorCode.Busy) || (e.ErrorCode == SQLiteErrorCode.Locked))
+                    if ((e.ResultCode == SQLiteErrorCode.Busy) || (e.ResultCode == SQLiteErrorCode.Locked))
                     {
                         status = 2;
                     }

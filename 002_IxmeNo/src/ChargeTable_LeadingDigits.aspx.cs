@@ -333,7 +333,7 @@ namespace IxmeNo
                     logger.Error(exSQL.Source, exSQL.StackTrace, exSQL.Message);
                     // Busy and Locked map to 2, which ShowErrorMessage reports as a busy server.
                     // Every other code reports a generic failure.
-                    if (exSQL.ErrorCode == SQLiteErrorCode.Busy || exSQL.ErrorCode == SQLiteErrorCode.Locked)
+                    if (exSQL.ResultCode == SQLiteErrorCode.Busy || exSQL.ResultCode == SQLiteErrorCode.Locked)
                     {
                         saveFlag = 2;
                     }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 
 namespace IxmeNo
 {
@@ -13,6 +14,14 @@ namespace IxmeNo
                 return false;
 
             return true;
+        }
+
+        /// <summary>
+        /// The source line of the caller, for debug log entries ("0" without debug symbols).
+        /// </summary>
+        public static string GetLineNumber()
+        {
+            return new StackFrame(1, true).GetFileLineNumber().ToString();
         }
     }
 }

@@ -100,6 +100,15 @@ namespace IxmeNo
 		}
 		#endregion
 
+		/// <summary>
+		/// GetFunctionName()
+		/// Name of the calling method, for debug log entries
+		/// </summary>
+		protected static string GetFunctionName()
+		{
+			return new System.Diagnostics.StackFrame(1).GetMethod().Name;
+		}
+
 		#region MessageBox & EX - ShowError
 		/// <summary>
 		/// MessageBox()
@@ -194,7 +203,7 @@ namespace IxmeNo
 			Session.Abandon();
 			Session.RemoveAll();
 
-			string strRedirectTemplate = "{0}?error={1}";
+			string strRedirectTemplate = "{0}?error=True&message={1}";
 			string strRedirect = string.Format(strRedirectTemplate, "~/Default.aspx", "Please check database.");
 
 			// Response.Redirect ends the request here, so code after the caller's catch block does

@@ -300,7 +300,7 @@ namespace IxmeNo
 
                 SQLiteDataReader reader = cmd.ExecuteReader();
 
-                if (reader.HasRows)
+                if (reader.HasRows && reader.Read())
                 {
                     blnIsUserValid = true;
 
@@ -337,6 +337,7 @@ namespace IxmeNo
 
                     }
                 }
+                reader.Close();
                 
                 conn.Close();
             }
@@ -652,6 +653,7 @@ namespace IxmeNo
                         SessionData<ColorSettings>.SetIntSessionData(this.Session, "APPLICATION_COLOR_SETTING", colorSetting);
                     }
                 }
+                reader.Close();
                 cmd.Dispose();
 
                 // Get Display
@@ -679,6 +681,7 @@ namespace IxmeNo
                         cmd.Parameters.Add("@user", System.Data.DbType.String).Value = username;
                         cmd.ExecuteNonQuery();
                     }
+                    reader.Close();
                     return true;
                 }
                 cmd.Dispose();
@@ -734,6 +737,7 @@ namespace IxmeNo
                         iLanguageId = 1;
                     }
                 }
+                reader.Close();
 
                 cmd.Dispose();
                 conn.Close();

@@ -781,7 +781,7 @@ namespace IxmeNo
                 }
                 catch (SQLiteException ex)
                 {
-                    if (ex.ErrorCode == SQLiteErrorCode.Busy || ex.ErrorCode == SQLiteErrorCode.Locked)
+                    if (ex.ResultCode == SQLiteErrorCode.Busy || ex.ResultCode == SQLiteErrorCode.Locked)
                     {
                         this.logger.Error(ex.Source, ex.StackTrace, ex.Message);
                     }
@@ -1421,7 +1421,7 @@ namespace IxmeNo
                 }
                 catch (SQLiteException ex)
                 {
-                    if (ex.ErrorCode == SQLiteErrorCode.Busy || ex.ErrorCode == SQLiteErrorCode.Locked)
+                    if (ex.ResultCode == SQLiteErrorCode.Busy || ex.ResultCode == SQLiteErrorCode.Locked)
                     {
                         this.logger.Error(ex.Source, ex.StackTrace, ex.Message);
                     }
@@ -1914,7 +1914,7 @@ namespace IxmeNo
                     SQLiteCommand sqlCommand = new SQLiteCommand(strSqlCount.ToString(), sqlConnection);
                     SQLiteDataReader sqlReader = sqlCommand.ExecuteReader(CommandBehavior.CloseConnection);
 
-                    if (sqlReader.HasRows)
+                    if (sqlReader.HasRows && sqlReader.Read())
                     {
                         int.TryParse(sqlReader.GetValue(0).ToString(), out iCount);
                         SessionData<int>.SetIntSessionData(Session, "MAIN_TOTAL_RECORD", iCount);
@@ -2125,7 +2125,7 @@ namespace IxmeNo
                 {
                     // A busy or locked database gives status 2, which the caller shows as "Server
                     // is busy". Other SQLite errors give 3, and any other exception gives 4.
-                    if (ex.ErrorCode == SQLiteErrorCode.Busy || ex.ErrorCode == SQLiteErrorCode.Locked)
+                    if (ex.ResultCode == SQLiteErrorCode.Busy || ex.ResultCode == SQLiteErrorCode.Locked)
                     {
                         this.logger.Error(ex.Source, ex.StackTrace, ex.Message);
                         status = 2; //run again
@@ -2561,7 +2561,7 @@ namespace IxmeNo
                 catch (SQLiteException ex1)
                 {
                     strStatus = false;
-                    if (ex1.ErrorCode == SQLiteErrorCode.Busy || ex1.ErrorCode == SQLiteErrorCode.Locked)
+                    if (ex1.ResultCode == SQLiteErrorCode.Busy || ex1.ResultCode == SQLiteErrorCode.Locked)
                     {
                         this.logger.Error(ex1.Source, ex1.StackTrace, ex1.Message);
                     }
@@ -2711,13 +2711,14 @@ namespace IxmeNo
                         iDecimal = Int32.TryParse(r.GetValue(0).ToString(), out iDecimal) ? iDecimal : 0;
                         strCurrency = r.GetValue(1).ToString();
                     }
+                    r.Close();
                     cmd.Dispose();
                     sqlConnection.Close();
                 }
                 catch (SQLiteException ex)
                 {
                     iStatus = 1;
-                    if (ex.ErrorCode == SQLiteErrorCode.Busy || ex.ErrorCode == SQLiteErrorCode.Locked)
+                    if (ex.ResultCode == SQLiteErrorCode.Busy || ex.ResultCode == SQLiteErrorCode.Locked)
                     {
                         this.logger.Error(ex.Source, ex.StackTrace, ex.Message);
                     }

@@ -72,6 +72,18 @@ namespace IxmeNo
         public const String TOTAL_DATASET = "TOTAL_DATASET"; // DATASET
         public const String TOTAL_CONTROLS = "TOTAL_CONTROLS"; // TABLE
 
+        // The same keys under the names the Total page uses
+        public const String TOTAL_PBX_SES = TOTAL_PBX;
+        public const String TOTAL_SECTION_SES = TOTAL_SECTION;
+        public const String TOTAL_START_DATE_SES = TOTAL_START_DATE;
+        public const String TOTAL_END_DATE_SES = TOTAL_END_DATE;
+        public const String TOTAL_DATASET_SES = TOTAL_DATASET;
+        public const String TOTAL_CONTROLS_SES = TOTAL_CONTROLS;
+        public const String APPLICATION_DECIMAL_TOTAL_SES = "APPLICATION_DECIMAL_TOTAL";
+        public const String APPLICATION_CURRENCY_TOTAL_SES = "APPLICATION_CURRENCY_TOTAL";
+        public const String APPLICATION_CONNECTION_STRING_SES = "APPLICATION_CONNECTION_STRING";
+        public const String APPLICATION_DATA_FOLDER_SES = "APPLICATION_DATA_FOLDER";
+
         public const String DEFAULT_TOTAL_PBX = "";
         public const String DEFAULT_TOTAL_SECTION = "";
         public const long DEFAULT_TOTAL_START_DATE = -1;

@@ -397,7 +397,7 @@ namespace IxmeNo
                 catch (SQLiteException dbEx)
                 {
                     logger.Error(dbEx.Source, dbEx.StackTrace, dbEx.Message);
-                    if (dbEx.ErrorCode == SQLiteErrorCode.Busy || dbEx.ErrorCode == SQLiteErrorCode.Locked)
+                    if (dbEx.ResultCode == SQLiteErrorCode.Busy || dbEx.ResultCode == SQLiteErrorCode.Locked)
                     {
                         status = 2;
                     }

@@ -533,7 +533,7 @@ namespace IxmeNo {
                 catch (SQLiteException se)
                 {
                     logger.Error(se.Source, se.StackTrace, se.Message);
-                    if (se.ErrorCode == SQLiteErrorCode.Busy || se.ErrorCode == SQLiteErrorCode.Locked)
+                    if (se.ResultCode == SQLiteErrorCode.Busy || se.ResultCode == SQLiteErrorCode.Locked)
                     {
                         status = 2;
                     }

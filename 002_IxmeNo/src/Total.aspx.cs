@@ -1452,7 +1452,7 @@ namespace IxmeNo
             }
             catch (SQLiteException sqE)
             {
-                if (sqE.ErrorCode == SQLiteErrorCode.Locked || sqE.ErrorCode == SQLiteErrorCode.Busy)
+                if (sqE.ResultCode == SQLiteErrorCode.Locked || sqE.ResultCode == SQLiteErrorCode.Busy)
                 {
                     logger.Error(sqE.Source, sqE.StackTrace, sqE.Message);
                 }
@@ -2434,7 +2434,7 @@ namespace IxmeNo
             }
             catch (SQLiteException sqE)
             {
-                if (sqE.ErrorCode == SQLiteErrorCode.Locked || sqE.ErrorCode == SQLiteErrorCode.Busy)
+                if (sqE.ResultCode == SQLiteErrorCode.Locked || sqE.ResultCode == SQLiteErrorCode.Busy)
                 {
                     logger.Error(sqE.Source, sqE.StackTrace, sqE.Message);
                 }
@@ -2605,7 +2605,7 @@ namespace IxmeNo
             catch (SQLiteException sqE)
             {
                 iResult = (int)DBERR.FAIL;
-                if (sqE.ErrorCode == SQLiteErrorCode.Locked || sqE.ErrorCode == SQLiteErrorCode.Busy)
+                if (sqE.ResultCode == SQLiteErrorCode.Locked || sqE.ResultCode == SQLiteErrorCode.Busy)
                 {
                     logger.Error(sqE.Source, sqE.StackTrace, sqE.Message);
                 }

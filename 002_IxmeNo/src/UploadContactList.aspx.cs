@@ -386,7 +386,7 @@ namespace IxmeNo
                     logger.Error(ex.Source, ex.StackTrace, ex.Message);
                     // Busy and Locked map to status 5, another SQLite failure to 4, anything else
                     // to 6; these match the DB_BUSY, DB_ERROR and UNDEFINED messages.
-                    if (ex.ErrorCode == SQLiteErrorCode.Busy || ex.ErrorCode == SQLiteErrorCode.Locked)
+                    if (ex.ResultCode == SQLiteErrorCode.Busy || ex.ResultCode == SQLiteErrorCode.Locked)
                     {
                         status = 5; // Database is busy
                     }
@@ -458,7 +458,7 @@ namespace IxmeNo
                 catch (SQLiteException ex)
                 {
                     logger.Error(ex.Source, ex.StackTrace, ex.Message);
-                    if (ex.ErrorCode == SQLiteErrorCode.Busy || ex.ErrorCode == SQLiteErrorCode.Locked)
+                    if (ex.ResultCode == SQLiteErrorCode.Busy || ex.ResultCode == SQLiteErrorCode.Locked)
                     {
                         status = 5; // Database is busy
                     }

@@ -9,14 +9,20 @@ namespace IxmeNo
         {
             try
             {
-                DB_CONN = "Data Source=\"" + Directory.GetParent(HttpContext.Current.Server.MapPath("")).ToString() + "\\cas.db\"";
-                DEMO_DB_CONN = "Data Source=\"" + Directory.GetParent(HttpContext.Current.Server.MapPath("")).ToString() + "\\demo_cas.db\"";
-                DATA = HttpContext.Current.Server.MapPath("~//Data//");
-                DEMO_DATA = HttpContext.Current.Server.MapPath("~//Data//Demo//");
-                LANGUAGE = Directory.GetParent(HttpContext.Current.Server.MapPath("")).ToString()  + "\\Language\\";
-                DEBUG_LOG = Directory.GetParent(HttpContext.Current.Server.MapPath("")).ToString() + "\\Log\\Debug\\";
-                ERROR_LOG = Directory.GetParent(HttpContext.Current.Server.MapPath("")).ToString() + "\\Log\\Error\\WebClient\\";
-                SETTINGS_INI = Directory.GetParent(HttpContext.Current.Server.MapPath("")).ToString() + "\\Limitation.ini";
+                // The site's folder, and its parent: the install folder of the service and the
+                // desktop client (cas.db, Limitation.ini, Language, Log). Real separators, since
+                // the native SQLite open and the site's own paths are not mapped by MONO_IOMAP.
+                string site = HttpRuntime.AppDomainAppPath;
+                string parent = Directory.GetParent(site.TrimEnd(Path.DirectorySeparatorChar)).ToString();
+                string sep = Path.DirectorySeparatorChar.ToString();
+                DB_CONN = "Data Source=\"" + Path.Combine(parent, "cas.db") + "\"";
+                DEMO_DB_CONN = "Data Source=\"" + Path.Combine(parent, "demo_cas.db") + "\"";
+                DATA = Path.Combine(site, "Data") + sep;
+                DEMO_DATA = Path.Combine(site, "Data", "Demo") + sep;
+                LANGUAGE = Path.Combine(parent, "Language") + sep;
+                DEBUG_LOG = Path.Combine(parent, "Log", "Debug") + sep;
+                ERROR_LOG = Path.Combine(parent, "Log", "Error", "WebClient") + sep;
+                SETTINGS_INI = Path.Combine(parent, "Limitation.ini");
                 HELP_FILE_EN = "Call_Charge_Calculation_Help-EN.pdf";
                 HELP_FILE_DE = "Call_Charge_Calculation_Help-DE.pdf";
                 HELP_FILE_ES = "Call_Charge_Calculation_Help-ES.pdf";
@@ -48,5 +54,7 @@ namespace IxmeNo
         public static string HELP_FILE_US;
         public static string DB_PWD;
         public static string CSV_FILENAME_FORMAT;
+        public const string LOG_START = ": Start";
+        public const string LOG_END = ": End";
     }
 }

@@ -49,6 +49,7 @@ namespace IxmeNo.error
                     // TryParse zeroes ret on failure, so the ternary puts the default of 1 back.
                     ret = (int.TryParse(objDR.GetValue(0).ToString(), out ret)) ? ret : 1;
                 }
+                objDR.Close();
 
                 objComm.Dispose();
                 objConn.Close();

@@ -1,0 +1,1 @@
+<%@ Application Inherits="IxmeNo.Global" Language="C#" %>
