@@ -40,7 +40,7 @@ namespace CallAccountingSystem
             // write to the same file, because the writer below opens it in append mode.
             strTempCurTime = DateTime.Now.ToString("yyyyMMddHHmmss") + ".CSV";
             objLog.Debug("SMDR auto-save", "preformAutoSave", "90", "Auto save CSV filename generated.");
-			using(SQLiteConnection connection = new SQLiteConnection("Data Source=" + Application.StartupPath + "\\cas.db"))
+			using(SQLiteConnection connection = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
 			{
                 objLog.Debug("SMDR auto-save", "preformAutoSave", "226", "Opening SMDR table in database.");
 				int maxID = 0, minID =0 ;

@@ -53,7 +53,9 @@ namespace CallAccountingSystem
 
         private void GetLanguage(bool initial)
         {
-            string path = Application.StartupPath + "\\Language\\";
+            // Built with the real separator, so that Path.GetFileName of a row with no filename
+            // (the built-in English texts) is empty on every system.
+            string path = Path.Combine(ConstantValue.startupPath, "Language") + Path.DirectorySeparatorChar;
             SQLiteDataAdapter sdaSetting;
 
             // Collapses a doubled backslash when StartupPath already ends with one, as at a drive
