@@ -58,7 +58,7 @@ EOF
     echo $fcgi > "$run/fastcgi.pid"
     nginx -c "$run/nginx.conf" -p "$run" -g "daemon on;" 2>> "$run/error.log" || { stop; exit 1; }
     trap 'stop; exit 0' TERM INT HUP
-    wait $fcgi
+    wait $fcgi 2>/dev/null
     stop ;;
   stop) stop ;;
   *) echo "usage: $0 start|stop [install folder]"; exit 2 ;;
