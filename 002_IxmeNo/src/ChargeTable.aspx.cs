@@ -232,6 +232,12 @@ namespace IxmeNo
                 this.ddl_chargetable_table.Attributes["onchange"] = "CheckTable(this,'table','" + strErrMsg + "');";
                 this.ddl_chargetable_ope.Attributes["onchange"] = "CheckTable(this,'ope','" + strErrMsg + "');";
             }
+            else if (Request.Form["refresh"] != null)
+            {
+                // After an import (RefreshChargeTable) the grid shows the imported session values
+                // instead of the posted text boxes.
+                RefreshChargeTableGrid();
+            }
             logger.Debug(DEBUGLOG.CHARGETABLE, "Ln 84", "Page_Load: End");
         }
 
