@@ -230,6 +230,7 @@ namespace IxmeNo
                         strCurrency = objReader.GetValue(1).ToString();
                     }
                 }
+                objReader.Close();
                 objComm.Dispose();
                 objConnection.Close();
             }

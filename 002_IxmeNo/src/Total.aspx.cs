@@ -229,8 +229,7 @@ namespace IxmeNo
                     // cell's text would produce an extra column.
                     temp += HttpUtility.HtmlDecode(t.Rows[i].Cells[j].Text.Replace("&nbsp;", " ")) + "|";
                 }
-                temp.TrimEnd('|');
-                strArr[i] = temp;
+                strArr[i] = temp.TrimEnd('|');
 
             }
            
@@ -2370,7 +2369,7 @@ namespace IxmeNo
 
         public override String GetPath()
         {
-            return "~/module/Setting/Setting.aspx";
+            return Path;
         }
 
         /// <summary>
@@ -2599,6 +2598,7 @@ namespace IxmeNo
                     iDecimal = int.TryParse(tempInt, out iDecimal) ? iDecimal : 0;
                     strCurrency = reader.GetValue(1).ToString();
                 }
+                reader.Close();
                 com.Dispose();
                 cn.Close();
             }

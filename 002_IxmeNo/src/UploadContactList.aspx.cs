@@ -358,10 +358,8 @@ namespace IxmeNo
                         command.CommandText = strBld.ToString();
                         command.Connection = sqlconnect;
                         command.ExecuteNonQuery();
-                        // Disposing inside the loop leaves the same command object in use for the
-                        // next row, because its text, connection and parameters are set again each
-                        // time.
-                        command.Dispose();
+                        // The same command object is used for the next row, because its text,
+                        // connection and parameters are set again each time.
                     }
 
                     strBld.Length = 0;
