@@ -39,6 +39,7 @@ http {
   scgi_temp_path $run/tmp/scgi;
   uwsgi_temp_path $run/tmp/uwsgi;
   client_max_body_size 20m;
+  charset utf-8;
   server {
     listen 127.0.0.1:10008;
     root $dir/Web;

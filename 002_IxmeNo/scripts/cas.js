@@ -102,7 +102,7 @@ function Calendar(chkId, dayId, monthId, yearId) {
     }
     showPopWin('popup/Calendar.aspx?day=' + encodeURIComponent(document.getElementById(dayId).name)
         + '&month=' + encodeURIComponent(document.getElementById(monthId).name)
-        + '&year=' + encodeURIComponent(document.getElementById(yearId).name), 240, 230, null);
+        + '&year=' + encodeURIComponent(document.getElementById(yearId).name), 240, 175, null);
 }
 
 // Calendar page: takes the opener's date into its hidden fields and posts it back to be shown.
