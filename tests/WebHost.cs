@@ -102,6 +102,20 @@ namespace CallAccounting.Tests
             return Send(new Uri(Address, action), body.ToString());
         }
 
+        /// <summary>Posts the form as multipart/form-data with one file chosen in a FileUpload.</summary>
+        public string PostFile(string fileField, string fileName, string content, params string[] fields)
+        {
+            var values = FormValues();
+            values.Remove(fileField);
+            for (int i = 0; i < fields.Length; i += 2) values[fields[i]] = fields[i + 1];
+            string boundary = "----cas" + DateTime.Now.Ticks, part = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"";
+            var body = new StringBuilder();
+            foreach (var kv in values) body.Append(part + kv.Key + "\"\r\n\r\n" + kv.Value + "\r\n");
+            body.Append(part + fileField + "\"; filename=\"" + fileName + "\"\r\nContent-Type: text/csv\r\n\r\n" + content + "\r\n--" + boundary + "--\r\n");
+            return Send(new Uri(Address, WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value)),
+                body.ToString(), "multipart/form-data; boundary=" + boundary);
+        }
+
         /// <summary>Raises a server event as __doPostBack does (LinkButtons, pagers, calendars).</summary>
         public string PostBack(string target, string argument = "")
         {
@@ -133,7 +147,7 @@ namespace CallAccounting.Tests
             return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
         }
 
-        string Send(Uri uri, string form)
+        string Send(Uri uri, string form, string contentType = "application/x-www-form-urlencoded")
         {
             var request = (HttpWebRequest)WebRequest.Create(uri);
             request.CookieContainer = cookies;
@@ -141,7 +155,7 @@ namespace CallAccounting.Tests
             if (form != null)
             {
                 request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
+                request.ContentType = contentType;
                 byte[] data = Encoding.UTF8.GetBytes(form);
                 using (Stream s = request.GetRequestStream()) s.Write(data, 0, data.Length);
             }
