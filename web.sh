@@ -58,6 +58,7 @@ EOF
     fcgi=$!
     echo $fcgi > "$run/fastcgi.pid"
     nginx -c "$run/nginx.conf" -p "$run" -g "daemon on;" 2>> "$run/error.log" || { stop; exit 1; }
+    for i in 1 2 3 4 5 6 7 8 9 10; do [ -f "$run/nginx.pid" ] && break; sleep 0.2; done
     trap 'stop; exit 0' TERM INT HUP
     wait $fcgi 2>/dev/null
     stop ;;

@@ -21,10 +21,11 @@ namespace CallAccounting.Tests
     {
         public const string Url = "http://127.0.0.1:10008/";
         static readonly string Repo = Path.GetFullPath(Path.Combine(Install.Dir, "..", ".."));
-        readonly Process host;
+        Process host;
 
         public WebHost()
         {
+            Script("stop").WaitForExit();
             Install.FreshDatabase();
             Install.FreshDatabase("demo_cas.db");
             File.Delete(Install.Path("Limitation.ini"));
@@ -32,22 +33,39 @@ namespace CallAccounting.Tests
             if (Directory.Exists(web)) Directory.Delete(web, true);
             CopyFolder(Path.Combine(Repo, "install", "Web"), web);
 
-            // The port is fixed by the code and shared with anyone else's host on this machine.
-            for (int i = 0; PortAnswers() && i < 120; i++) Thread.Sleep(1000);
-            host = Process.Start(new ProcessStartInfo("sh", "\"" + Path.Combine(Repo, "web.sh") + "\" start \"" + Install.Dir + "\"")
-            { UseShellExecute = false });
-            for (int i = 0; i < 180; i++)
+            // The port is fixed by the code and shared with anyone else's host on this machine: wait
+            // for it, and make sure the host that answers is this one (web.sh ends when its nginx
+            // cannot listen).
+            for (int attempt = 0; attempt < 3; attempt++)
             {
-                try { new Browser().Get("Default.aspx"); return; }
-                catch (WebException) { Thread.Sleep(1000); }
+                for (int i = 0; PortAnswers() && i < 120; i++) Thread.Sleep(1000);
+                host = Script("start");
+                for (int i = 0; i < 180 && !host.HasExited; i++)
+                {
+                    try
+                    {
+                        if (File.Exists(Install.Path("WebHost/nginx.pid")))
+                        {
+                            new Browser().Get("Default.aspx");
+                            return;
+                        }
+                    }
+                    catch (WebException) { }
+                    Thread.Sleep(1000);
+                }
             }
-            throw new TimeoutException("the web site did not answer on " + Url);
+            throw new TimeoutException("the web site did not start on " + Url);
+        }
+
+        static Process Script(string command)
+        {
+            return Process.Start(new ProcessStartInfo("sh", "\"" + Path.Combine(Repo, "web.sh") + "\" " + command + " \"" + Install.Dir + "\"")
+            { UseShellExecute = false });
         }
 
         public void Dispose()
         {
-            Process.Start(new ProcessStartInfo("sh", "\"" + Path.Combine(Repo, "web.sh") + "\" stop \"" + Install.Dir + "\"")
-            { UseShellExecute = false }).WaitForExit();
+            Script("stop").WaitForExit();
             host.WaitForExit(10000);
         }
 

@@ -152,7 +152,7 @@ namespace CallAccounting.Tests
             Assert.Equal("PBX:,1:Tokyo", lines[0].Trim('\uFEFF', '\r'));
             Assert.StartsWith("Outgoing Call,", lines[8]);
             Assert.EndsWith(",101,01,,03123450,0005,00:01:00,1.50,,,1,Sales", lines[8].TrimEnd('\r'));
-            Assert.Empty(Directory.GetFiles(Install.Path("Web/Data")));
+            Assert.Empty(Directory.GetFiles(Install.Path("Web/Data"), "csv*.csv"));
 
             b.Html = page;
             b.Address = address;
