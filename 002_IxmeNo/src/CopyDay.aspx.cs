@@ -73,7 +73,7 @@ namespace IxmeNo
         protected void ShowError(string message, bool redirect)
         {
             if (redirect)
-                Response.Redirect(String.Format("{0}?error={1}", "~/Default.aspx", message), true);
+                Response.Redirect(String.Format("{0}?error=True&message={1}", "~/Default.aspx", message), true);
             else
                 MessageBox(message);
         }

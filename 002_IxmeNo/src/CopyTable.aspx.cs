@@ -96,7 +96,7 @@ namespace IxmeNo
             {
                 // The message goes into the query string as is; Default.aspx shows it through its
                 // own error parameter.
-                Response.Redirect(String.Format("{0}?error={1}", "~/Default.aspx", message), true);
+                Response.Redirect(String.Format("{0}?error=True&message={1}", "~/Default.aspx", message), true);
                 return;
             }
             MessageBox(message);

@@ -65,7 +65,7 @@ namespace IxmeNo
         {
             if (redirect)
             {
-                Response.Redirect(String.Format("{0}?error={1}", "~/Default.aspx", message), true);
+                Response.Redirect(String.Format("{0}?error=True&message={1}", "~/Default.aspx", message), true);
             }
             else
             {
