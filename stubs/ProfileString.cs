@@ -2,7 +2,8 @@
 // which do not exist off Windows. Same signatures as the DllImport declarations they replace, and
 // a real INI reader/writer with the Win32 rules: sections and keys match case-insensitively, names
 // and values are trimmed, a missing file, section or key reads as the default, a value is cut to
-// size - 1 characters, and a write creates the file, the section or the key as needed.
+// size - 1 characters, and a write creates the file, the section or the key as needed, and fails
+// (returns 0) where the file cannot be written.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,7 +35,18 @@ public partial class IniFile
                 while (insert > start + 1 && lines[insert - 1].Trim().Length == 0) insert--;
                 lines.Insert(insert, entry);
             }
-            File.WriteAllLines(filePath, lines.ToArray());
+            try
+            {
+                File.WriteAllLines(filePath, lines.ToArray());
+            }
+            catch (IOException)
+            {
+                return 0;   // as Win32 reports a folder it cannot write to (ERROR_PATH_NOT_FOUND)
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return 0;
+            }
             return 1;
         }
     }

@@ -6,7 +6,8 @@
 // client's exe:
 // - "CACallAccountWebServer" (the call-record service): `mono-service -l:CAS_WinService.lock
 //   -d:<folder> CAS_WinService.exe` with MONO_IOMAP=all; it runs while the process whose id
-//   mono-service writes to the lock file lives. Stop sends SIGTERM (OnStop), then SIGKILL.
+//   mono-service writes to the lock file lives. Stop sends SIGTERM (OnStop), then SIGKILL, as
+//   service.sh does.
 // - "UltiDev Cassini Web Server for ASP.NET 2.0" (the web site): `<folder>/web.sh start <folder>`,
 //   which runs while the site is served; Stop runs `web.sh stop <folder>`.
 // Status is Running while that process lives, Stopped otherwise. A service that does not start
@@ -43,6 +44,10 @@ namespace CallAccountingSystem
         {
             if (ServiceName == service)
             {
+                // mono-service refuses to start while its lock file exists; one left by a service
+                // that was killed is removed first.
+                if (Pid() == 0)
+                    File.Delete(lockFile);
                 Run("mono-service", "-l:" + lockFile + " -d:" + ConstantValue.startupPath + " CAS_WinService.exe").WaitForExit();
                 // mono-service puts the service in the background; it has started once its id is
                 // in the lock file.
@@ -64,11 +69,14 @@ namespace CallAccountingSystem
                 return;
             if (ServiceName == service)
             {
+                // After OnStop the service's listener thread keeps the process, and mono-service
+                // has already removed its lock file.
                 kill(pid, 15);
-                for (int i = 0; i < 20 && Pid() != 0; i++)
+                for (int i = 0; i < 20 && IsService(pid); i++)
                     Thread.Sleep(100);
-                if (Pid() != 0)
+                if (IsService(pid))
                     kill(pid, 9);
+                File.Delete(lockFile);
             }
             else
             {
@@ -84,7 +92,7 @@ namespace CallAccountingSystem
                 try
                 {
                     int pid = Convert.ToInt32(File.ReadAllLines(lockFile)[0].Trim());
-                    return File.ReadAllText("/proc/" + pid + "/cmdline").Contains("CAS_WinService.exe") ? pid : 0;
+                    return IsService(pid) ? pid : 0;
                 }
                 catch (Exception)
                 {
@@ -97,6 +105,18 @@ namespace CallAccountingSystem
                 return host != null && !host.HasExited ? host.Id : 0;
             }
             throw new InvalidOperationException("Service " + ServiceName + " was not found on computer '.'.");
+        }
+
+        private static bool IsService(int pid)
+        {
+            try
+            {
+                return File.ReadAllText("/proc/" + pid + "/cmdline").Contains("-l:" + lockFile);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         private static Process Run(string file, string arguments)

@@ -1974,6 +1974,8 @@ namespace CallAccountingSystem
         /// </summary>
         private void CasMainFm_Load(object sender, EventArgs e)
         {
+            // Load runs once; Mono raises it again whenever it makes the window anew (ShowInTaskbar).
+            this.Load -= new EventHandler(CasMainFm_Load);
             Settings objSettings = new Settings();
             using (SQLiteConnection objConnection = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
             {
@@ -2128,8 +2130,8 @@ namespace CallAccountingSystem
                             objAdaptor.Update(objTable.Select(null, null, DataViewRowState.ModifiedCurrent));
                             objAdaptor.Update(objTable.Select(null, null, DataViewRowState.Added));
                             Transact.Commit();
-                            objAdaptor.Dispose();
                             objCommandBuilder.Dispose();
+                            objAdaptor.Dispose();
                         }//using
                     }
                     catch (Exception objEx)

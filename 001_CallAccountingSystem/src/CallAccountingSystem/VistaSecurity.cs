@@ -20,14 +20,21 @@ namespace CallAccountingSystem
 
         /// <summary>
         /// Starts this program again with the "runas" verb (the elevation prompt). A refused
-        /// prompt ends here, and so does this copy.
+        /// prompt ends here, and so does this copy. Where the system offers no such verb, the new
+        /// copy would run without the rights as well, so none is started.
         /// </summary>
         public static void RestartElevated()
         {
+            Log objLog = new Log(ConstantValue.INIPath);
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.UseShellExecute = true;
             startInfo.WorkingDirectory = Environment.CurrentDirectory;
             startInfo.FileName = Application.ExecutablePath;
+            if (Array.IndexOf(startInfo.Verbs, "runas") < 0)
+            {
+                objLog.Debug("VistaSecurity", "RestartElevated", "35", "No administrator rights, and no way to ask for them.");
+                return;
+            }
             startInfo.Verb = "runas";
             try
             {
@@ -35,7 +42,6 @@ namespace CallAccountingSystem
             }
             catch (Win32Exception ex)
             {
-                Log objLog = new Log(ConstantValue.INIPath);
                 objLog.Error(ex.Source, ex.StackTrace, ex.Message);
             }
         }
