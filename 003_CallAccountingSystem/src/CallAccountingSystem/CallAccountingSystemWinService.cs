@@ -450,7 +450,9 @@ namespace CallAccountingSystem
 			switch (msgId)
 			{
 				case (int)CONNECT_METHOD.START_ALL_CONNECT:
-					//Start connection for all PBXs
+					//Start connection for all PBXs, also after a single-PBX request for an id
+					//that is not configured (that request leaves the flag set)
+					PBX_TO_CONNECT_INDIVIDUAL = false;
 					InitializeConnections();
 					break;
                 case (int)CONNECT_METHOD.STOP_ALL_LAN_CONNECT:

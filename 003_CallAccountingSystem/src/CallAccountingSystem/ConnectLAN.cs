@@ -903,7 +903,7 @@ namespace CallAccountingSystem
                                                     cmdSMDR.Parameters.Add("@phoneNumber", System.Data.DbType.String).Value = objManipulate.Phone_Number;
                                                     cmdSMDR.Parameters.Add("@phoneName", System.Data.DbType.String).Value = objManipulate.Phone_Name;
                                                     cmdSMDR.Parameters.Add("@autoSaved", System.Data.DbType.Int32).Value = objManipulate.Auto_Saved;
-                                                    cmdSMDR.Parameters.Add("@SortDateTime", System.Data.DbType.String).Value = objManipulate.SortDateTime;
+                                                    cmdSMDR.Parameters.Add("@sortDateTime", System.Data.DbType.String).Value = objManipulate.SortDateTime;
 
                                                     try
                                                     {
@@ -961,7 +961,7 @@ namespace CallAccountingSystem
                                                 cmdSMDR.Parameters.Add("@phoneNumber", System.Data.DbType.String).Value = "";
                                                 cmdSMDR.Parameters.Add("@phoneName", System.Data.DbType.String).Value = "";
                                                 cmdSMDR.Parameters.Add("@autoSaved", System.Data.DbType.Int32).Value = 0;
-                                                cmdSMDR.Parameters.Add("@SortDateTime", System.Data.DbType.String).Value = "";
+                                                cmdSMDR.Parameters.Add("@sortDateTime", System.Data.DbType.String).Value = "";
 
                                                 try
                                                 {

@@ -110,18 +110,12 @@ namespace CallAccountingSystem
             ConnectedStatus = connected;
             SerialPortName = portName;
             BaudRate = rate;
-            ParityBit = 0;
+            ParityBit = parity;
             DataBit = dtBit;
 
-            // Any stop-bit value other than 1 is stored as 0.
-            if (stBit == 1)
-            {
-                StopBit = 1;
-            }
-            else
-            {
-                StopBit = 0;
-            }
+            // Stored as read (1 or 2 are the StopBits values), so the connection still matches
+            // its listRS232Info entry in Clear_RSConnections.
+            StopBit = stBit;
 
             objLog.Debug(ConstantValue.serviceName, "SetConnectionInfo", "323", "Set RS232-C connection info for PBX Name : " + pbxName);
         }
@@ -527,7 +521,7 @@ namespace CallAccountingSystem
                                 insertCmd.Parameters.Add("@phoneNumber", System.Data.DbType.String).Value = objManipulate.Phone_Number;
                                 insertCmd.Parameters.Add("@phoneName", System.Data.DbType.String).Value = objManipulate.Phone_Name;
                                 insertCmd.Parameters.Add("@autoSaved", System.Data.DbType.Int32).Value = objManipulate.Auto_Saved;
-                                insertCmd.Parameters.Add("@SortDateTime", System.Data.DbType.String).Value = objManipulate.SortDateTime;
+                                insertCmd.Parameters.Add("@sortDateTime", System.Data.DbType.String).Value = objManipulate.SortDateTime;
 
                                 //Write data to database
                                 try
@@ -584,7 +578,7 @@ namespace CallAccountingSystem
                                 insertCmd.Parameters.Add("@phoneNumber", System.Data.DbType.String).Value = "";
                                 insertCmd.Parameters.Add("@phoneName", System.Data.DbType.String).Value = "";
                                 insertCmd.Parameters.Add("@autoSaved", System.Data.DbType.Int32).Value = 0;
-                                insertCmd.Parameters.Add("@SortDateTime", System.Data.DbType.String).Value = "";
+                                insertCmd.Parameters.Add("@sortDateTime", System.Data.DbType.String).Value = "";
 
                                 //Write data to database
                                 try
@@ -622,6 +616,7 @@ namespace CallAccountingSystem
                             {
                                 using (System.Data.SQLite.SQLiteDataReader reader = insertCmd.ExecuteReader())
                                 {
+                                    reader.Read();
                                     int check = int.Parse(reader.GetValue(0).ToString());
                                     reader.Close();
                                     objLog.Debug(ConstantValue.serviceName, "WaitForData", "767", "Check total row = " + check);

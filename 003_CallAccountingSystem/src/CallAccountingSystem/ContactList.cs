@@ -59,8 +59,10 @@ namespace CallAccountingSystem
         public void GetContactSection(int PBXId, string exten)
         {
             // Reads an internal extension row (ext_flag = 0). If nothing matches, ContactName and
-            // SectionName keep their earlier values.
+            // SectionName are empty.
             PBX_Number = PBXId; 
+            ContactName = "";
+            SectionName = "";
             objLog.Debug("Find name", "GetContactSection", "73", "Serching Contact name and section.");
             objLog.Debug("Find name", "GetContactSection", "74", "Value reveiced --> PBX Number: " + PBXId);
             objLog.Debug("Find name", "GetContactSection", "75", "Value reveiced --> Extension: " + exten);
@@ -393,6 +395,7 @@ namespace CallAccountingSystem
         /// <returns></returns>
         private string DetermineName(SQLiteDataReader objReader)
         {
+            objReader.Read();
             if (objReader["last_name"].ToString() != "" && objReader["first_name"].ToString() != "")
                 return objReader["last_name"].ToString() + " " + objReader["first_name"].ToString();
             else if (objReader["last_name"].ToString() == "" && objReader["first_name"].ToString() != "")

@@ -969,9 +969,8 @@ namespace CallAccountingSystem
                 catch (SQLiteException Se)
                 {
                     objLog.Error(Se.Source, Se.StackTrace, Se.Message);
-                    // The message box is only shown. Execution continues, and the slot receives a
-                    // null table if Fill failed.
-                    MessageBox.Show("Fail to read database. The database may be corrupted. Call Accounting System will be terminated.", "Database Connection Fail", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    // A service has no display for a message box, so the failure is only logged.
+                    // Execution continues, and the slot receives a null table if Fill failed.
                 }
 
                 if (pbx_Number > 0)
