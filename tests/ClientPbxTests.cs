@@ -52,7 +52,10 @@ namespace CallAccounting.Tests
         {
             ((TcpClient)Get(listener, "client")).Close();
             ((SQLiteConnection)Get(Form, "objConnection")).Close();
-            Form.Hide();
+            bool realClose = CasMainFm.realClose;   // false only hides the window (close to tray)
+            CasMainFm.realClose = true;
+            Form.Dispose();
+            CasMainFm.realClose = realClose;
         }
 
         static object Get(object target, string field) { return target.GetType().GetField(field, Member).GetValue(target); }
