@@ -3,6 +3,7 @@ extern alias service;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -141,6 +142,12 @@ namespace CallAccounting.Tests
             Assert.True(Said(Expired));
             Assert.Equal("http://" + Dns.GetHostEntry(Dns.GetHostName()).AddressList.First(a => a.AddressFamily == AddressFamily.InterNetwork) + ":10008/DEFAULT.ASPX",
                 Get<TextBox>("txtLink").Text);
+
+            // each refresh shows what the service wrote: a tick for a valid connection, else a cross
+            Install.Execute("update PBX set valid = 1, Last_Date = '2024/02/01 14:05' where PBX_Number = 3");
+            typeof(CasMainFm).GetMethod("objRefresh_Tick", Member).Invoke(form, new object[] { null, EventArgs.Empty });
+            Assert.Equal("2024/02/01 14:05", grid.Rows[3].Cells["Last_Date"].Value);
+            Assert.Equal(new[] { true, false }, new[] { 3, 4 }.Select(row => ((Bitmap)grid.Rows[row].Cells[0].FormattedValue).GetPixel(8, 8).G > 128));
 
             // the check of every minute finds it expired as well and tells the service
             Install.Execute("update PBX set valid = 1");
