@@ -1053,6 +1053,9 @@ namespace IxmeNo
                 Response.AddHeader("content-disposition", "attachment; filename=" + f.Name);
                 Response.TransmitFile(filepath, 0, f.Length);
                 Response.Flush();
+                // Under Mono, Response.End can complete the request without stopping the page: the
+                // page rendered after the CSV is then not sent.
+                Response.SuppressContent = true;
                 Response.End();
             }
             catch (ThreadAbortException)

@@ -1043,6 +1043,9 @@ namespace IxmeNo
                 // Response.End then stops the page, so no page HTML is added after the CSV.
                 Response.TransmitFile(filepath, 0, fi.Length);
                 Response.Flush();
+                // Under Mono, Response.End can complete the request without stopping the page: the
+                // page rendered after the CSV is then not sent.
+                Response.SuppressContent = true;
                 Response.End();
             }
             catch (ThreadAbortException) { }

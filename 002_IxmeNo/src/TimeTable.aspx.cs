@@ -666,6 +666,9 @@ namespace IxmeNo {
                 Response.TransmitFile(filepath, 0, info.Length);
 
                 Response.Flush();
+                // Under Mono, Response.End can complete the request without stopping the page: the
+                // page rendered after the CSV is then not sent.
+                Response.SuppressContent = true;
                 // Response.End throws ThreadAbortException. It is swallowed above so a normal
                 // download is not logged as an error.
                 Response.End();

@@ -2302,6 +2302,9 @@ namespace IxmeNo
                 Response.AddHeader("content-disposition", "attachment; filename=" + file.Name);
                 Response.TransmitFile(filepath, 0, file.Length);
                 Response.Flush();
+                // Under Mono, Response.End can complete the request without stopping the page: the
+                // page rendered after the CSV is then not sent.
+                Response.SuppressContent = true;
                 // Response.End ends the request by throwing ThreadAbortException. That exception
                 // is caught silently so it is not logged as a failure.
                 Response.End();
