@@ -1,5 +1,7 @@
 -- Schema and seed of cas.db and demo_cas.db, shared by the service (003), the desktop client (001)
 -- and the web site (002). The build runs it through the sqlcipher CLI after PRAGMA key.
+-- Write-ahead logging: a reader never blocks the writers of the other parts (or of the same one).
+PRAGMA journal_mode = WAL;
 CREATE TABLE Settings ("key" INTEGER PRIMARY KEY, Display_Minimize INTEGER, Display_Languages INTEGER,
   Display_Pre_Add INTEGER, Emergency_No TEXT, Emergency_Interval INTEGER, Emergency_Repeat INTEGER,
   Emergency_Duration INTEGER, EmergencySoundDuration REAL, Emergency_FontColour INTEGER,

@@ -19,7 +19,7 @@ namespace CallAccounting.Tests
         /// <summary>Makes cas.db anew from the shipped schema and seed, as the build does.</summary>
         public static void FreshDatabase(string name = "cas.db")
         {
-            File.Delete(Path(name));
+            foreach (string file in new[] { name, name + "-wal", name + "-shm" }) File.Delete(Path(file));
             var psi = new ProcessStartInfo("sh", "-c \"(echo \\\"PRAGMA key='" + Password + "';\\\"; cat cas.sql) | sqlcipher " + name + "\"")
             { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true };
             using (var p = Process.Start(psi)) { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
