@@ -12,11 +12,6 @@ public partial class IniFile
     public string path;   // ini file path
    
 
-    #region " IniFile methods "
-
-    // IniWritePrivateProfileString() /Win32 API signature.  
-    // GetPrivateProfileString() /Win32 API signature.           
-    #endregion
 
     #region " Construct "
     /// <summary>

@@ -15,11 +15,6 @@ public partial class IniFile
 
    
 
-    //Import system method to read and write ini file
-    /// <summary>
-    /// Reads at most size - 1 characters into retVal. A missing section or key gives the default
-    /// passed in.
-    /// </summary>
     public IniFile(string INIPath) //constructor
     {
         path = INIPath;
