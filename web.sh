@@ -43,6 +43,8 @@ http {
   server {
     listen 127.0.0.1:10008;
     root $dir/Web;
+    # The client's link is /DEFAULT.ASPX; the Windows server finds a page whatever its case.
+    rewrite (?i)^/default\\.aspx\$ /Default.aspx;
     location / {
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";

@@ -22,6 +22,8 @@ namespace CallAccounting.Tests
         public const string Url = "http://127.0.0.1:10008/";
         static readonly string Repo = Path.GetFullPath(Path.Combine(Install.Dir, "..", ".."));
         Process host;
+        /// <summary>The first page the fresh host served: the desktop client's link address.</summary>
+        public static string FirstPage;
 
         public WebHost()
         {
@@ -46,7 +48,7 @@ namespace CallAccounting.Tests
                     {
                         if (File.Exists(Install.Path("WebHost/nginx.pid")))
                         {
-                            new Browser().Get("Default.aspx");
+                            FirstPage = new Browser().Get("DEFAULT.ASPX");
                             return;
                         }
                     }

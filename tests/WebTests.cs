@@ -26,6 +26,7 @@ namespace CallAccounting.Tests
         [Fact]
         public void LogInRefusesSuspendsLogsOutAndKeepsOneBrowserPerUser()
         {
+            Assert.Contains("id=\"tbx_username\"", WebHost.FirstPage);
             Install.Execute("UPDATE Users SET retry_next = '', retry_count = 0");
             var a = new Browser();
             Assert.Contains("Invalid user or password.", LogIn(a, "admin", "wrong"));
