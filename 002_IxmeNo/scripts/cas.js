@@ -51,8 +51,6 @@ function Validate_empty(obj, part) {
 }
 
 // Popup window: a page in a frame over the page, closed by the page in it (parent.hidePopWin).
-var casPopupReturn = null;
-
 function initPopUp() {
     if (document.getElementById('popupMask')) return;
     var mask = document.createElement('div');
@@ -70,9 +68,8 @@ function initPopUp() {
     document.body.appendChild(box);
 }
 
-function showPopWin(url, width, height, returnFunc) {
+function showPopWin(url, width, height) {
     initPopUp();
-    casPopupReturn = returnFunc || null;
     var box = document.getElementById('popupContainer');
     var frame = document.getElementById('popupFrame');
     box.style.width = width + 'px';
@@ -84,13 +81,12 @@ function showPopWin(url, width, height, returnFunc) {
     box.style.display = 'block';
 }
 
-function hidePopWin(callReturnFunc) {
+function hidePopWin() {
     var mask = document.getElementById('popupMask');
     if (!mask) return;
     mask.style.display = 'none';
     document.getElementById('popupContainer').style.display = 'none';
     document.getElementById('popupFrame').src = 'about:blank';
-    if (callReturnFunc && casPopupReturn) casPopupReturn();
 }
 
 // Date picker: ticks the date check box and opens the calendar on the three boxes' form names.

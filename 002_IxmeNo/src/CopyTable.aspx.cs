@@ -95,7 +95,7 @@ namespace IxmeNo
             if (redirect)
             {
                 // The message goes into the query string as is; Default.aspx shows it through its
-                // own error parameter.
+                // message parameter.
                 Response.Redirect(String.Format("{0}?error=True&message={1}", "~/Default.aspx", message), true);
                 return;
             }

@@ -28,11 +28,6 @@ namespace IxmeNo
         protected HiddenField saveFlag;
 
         /// <summary>
-        /// PBX title label
-        /// </summary>
-        protected Label lbl_holidaytable_pbxtitle;
-
-        /// <summary>
         /// PBX number and name label
         /// </summary>
         protected Label lbl_holidaytable_pbx;
@@ -45,9 +40,7 @@ namespace IxmeNo
         /// <summary>
         /// Buttons
         /// </summary>
-        protected Button btn_holidaytable_ok;
         protected Button btn_holidaytable_cancel;
-        protected Button btn_holidaytable_apply;
         protected HtmlInputButton btn_holidaytable_import;
 
         /// <summary>

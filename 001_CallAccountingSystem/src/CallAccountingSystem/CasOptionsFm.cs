@@ -53,6 +53,10 @@ namespace CallAccountingSystem
         #endregion
 
         #region Constructor
+        /// <summary>
+        /// Constructor. Builds the pages, fills them from the database and opens the dialog on
+        /// page selectedTabIndex; listener is the main form's connection to the service.
+        /// </summary>
         public CasOptionsFm(int selectedTabIndex, ClientListener listener)
         {
             objListener = listener;
@@ -65,6 +69,10 @@ namespace CallAccountingSystem
         #endregion
 
         #region Layout
+        /// <summary>
+        /// Builds the dialog: the tree of pages, one panel per page with its controls, OK and
+        /// Cancel.
+        /// </summary>
         private void InitializeComponent()
         {
             this.Text = objMultilingual.GetText("Options", "Options");
@@ -102,7 +110,6 @@ namespace CallAccountingSystem
             cboLanguage = Add<ComboBox>(pages[1], "cboLanguage", "", 30, 38, 200);
             rbAdded = Add<RadioButton>(pages[1], "rbAdded", "Added language file", 10, 80, 0);
             txtLanguageFile = Add<TextBox>(pages[1], "txtLanguageFile", "", 30, 108, 280);
-            AddButton(pages[1], "btnLanguageFile", "Browse...", 320, 106, new EventHandler(btnLanguageFile_Click));
 
             // Emergency call and wake-up call
             Add<Label>(pages[2], "", "Emergency numbers (separate with commas)", 10, 10, 0);
@@ -119,7 +126,6 @@ namespace CallAccountingSystem
             chkAutoSave = Add<CheckBox>(pages[5], "chkAutoSave", "Auto-save SMDR to CSV", 10, 10, 0);
             Add<Label>(pages[5], "", "Folder", 10, 45, 0);
             txtAutoSavePath = Add<TextBox>(pages[5], "txtAutoSavePath", "", 10, 65, 300);
-            AddButton(pages[5], "btnAutoSavePath", "Browse...", 320, 63, new EventHandler(btnAutoSavePath_Click));
             Add<Label>(pages[5], "", "Frequency", 10, 108, 0);
             cboFrequency = Add<ComboBox>(pages[5], "cboFrequency", "", 180, 105, 150);
             cboFrequency.Items.AddRange(new object[] { objMultilingual.GetText("Daily", "Daily"), objMultilingual.GetText("Weekly", "Weekly"), objMultilingual.GetText("Monthly", "Monthly") });
@@ -149,26 +155,29 @@ namespace CallAccountingSystem
             this.CancelButton = btnCancel;
         }
 
+        /// <summary>
+        /// Adds the controls of one alert page to page from the height top down; their names start
+        /// with name ("emergency" or "wakeUp").
+        /// </summary>
         private AlertPage AddAlertPage(Panel page, string name, int top)
         {
-            AlertPage alert = new AlertPage();
+            AlertPage objAlert = new AlertPage();
             Add<Label>(page, "", "Font colour", 10, top + 3, 0);
-            alert.btnFontColour = AddButton(page, name + "FontColour", "", 180, top, new EventHandler(btnColour_Click));
+            objAlert.btnFontColour = AddButton(page, name + "FontColour", "", 180, top, new EventHandler(btnColour_Click));
             Add<Label>(page, "", "Background colour", 10, top + 33, 0);
-            alert.btnBGColour = AddButton(page, name + "BGColour", "", 180, top + 30, new EventHandler(btnColour_Click));
-            alert.chkBlink = Add<CheckBox>(page, name + "Blink", "Blink", 10, top + 60, 0);
+            objAlert.btnBGColour = AddButton(page, name + "BGColour", "", 180, top + 30, new EventHandler(btnColour_Click));
+            objAlert.chkBlink = Add<CheckBox>(page, name + "Blink", "Blink", 10, top + 60, 0);
             Add<Label>(page, "", "Sound file", 10, top + 93, 0);
-            alert.txtSound = Add<TextBox>(page, name + "Sound", "", 100, top + 90, 210);
-            AddButton(page, name + "SoundBrowse", "Browse...", 320, top + 88, new EventHandler(btnSound_Click)).Tag = alert.txtSound;
+            objAlert.txtSound = Add<TextBox>(page, name + "Sound", "", 100, top + 90, 210);
             Add<Label>(page, "", "Interval (seconds)", 10, top + 123, 0);
-            alert.txtInterval = Add<TextBox>(page, name + "Interval", "", 180, top + 120, 80);
+            objAlert.txtInterval = Add<TextBox>(page, name + "Interval", "", 180, top + 120, 80);
             Add<Label>(page, "", "Repeat (times)", 10, top + 153, 0);
-            alert.txtRepeat = Add<TextBox>(page, name + "Repeat", "", 180, top + 150, 80);
+            objAlert.txtRepeat = Add<TextBox>(page, name + "Repeat", "", 180, top + 150, 80);
             Add<Label>(page, "", "Ring duration (seconds)", 10, top + 183, 0);
-            alert.txtDuration = Add<TextBox>(page, name + "Duration", "", 180, top + 180, 80);
+            objAlert.txtDuration = Add<TextBox>(page, name + "Duration", "", 180, top + 180, 80);
             Add<Label>(page, "", "Sound duration (seconds)", 10, top + 213, 0);
-            alert.txtSoundDuration = Add<TextBox>(page, name + "SoundDuration", "", 180, top + 210, 80);
-            return alert;
+            objAlert.txtSoundDuration = Add<TextBox>(page, name + "SoundDuration", "", 180, top + 210, 80);
+            return objAlert;
         }
 
         /// <summary>
@@ -176,26 +185,29 @@ namespace CallAccountingSystem
         /// </summary>
         private T Add<T>(Control parent, string name, string text, int x, int y, int width) where T : Control, new()
         {
-            T control = new T();
-            control.Name = name;
-            control.Text = objMultilingual.GetText(text, text);
-            control.Location = new Point(x, y);
+            T objControl = new T();
+            objControl.Name = name;
+            objControl.Text = objMultilingual.GetText(text, text);
+            objControl.Location = new Point(x, y);
             if (width > 0)
-                control.Width = width;
+                objControl.Width = width;
             else
-                control.AutoSize = true;
-            if (control is ComboBox)
-                (control as ComboBox).DropDownStyle = ComboBoxStyle.DropDownList;
-            parent.Controls.Add(control);
-            return control;
+                objControl.AutoSize = true;
+            if (objControl is ComboBox)
+                (objControl as ComboBox).DropDownStyle = ComboBoxStyle.DropDownList;
+            parent.Controls.Add(objControl);
+            return objControl;
         }
 
+        /// <summary>
+        /// Adds a button 85 wide; click, when given, handles its Click.
+        /// </summary>
         private Button AddButton(Control parent, string name, string text, int x, int y, EventHandler click)
         {
-            Button button = Add<Button>(parent, name, text, x, y, 85);
+            Button objButton = Add<Button>(parent, name, text, x, y, 85);
             if (click != null)
-                button.Click += click;
-            return button;
+                objButton.Click += click;
+            return objButton;
         }
         #endregion
 
@@ -214,19 +226,19 @@ namespace CallAccountingSystem
             languageID = objSettings.displayLanguageID;
             languagePreOrAdd = objSettings.displayLanguagePreOrAdd;
             languageFile = "";
-            DataTable languages = ReadTable("select ID, Language, filename from Languages order by ID");
+            DataTable objTable = ReadTable("select ID, Language, filename from Languages order by ID");
             cboLanguage.DisplayMember = "Language";
             cboLanguage.ValueMember = "ID";
-            if (languages != null)
+            if (objTable != null)
             {
                 // Row 10 holds the added language file; the others are the pre-installed ones.
-                foreach (DataRow row in languages.Select("ID = 10"))
+                foreach (DataRow objRow in objTable.Select("ID = 10"))
                 {
-                    languageFile = row["filename"].ToString();
-                    row.Delete();
+                    languageFile = objRow["filename"].ToString();
+                    objRow.Delete();
                 }
-                languages.AcceptChanges();
-                cboLanguage.DataSource = languages;
+                objTable.AcceptChanges();
+                cboLanguage.DataSource = objTable;
                 cboLanguage.SelectedValue = (long)(languagePreOrAdd == 0 ? languageID : 1);
             }
             rbPreInstalled.Checked = languagePreOrAdd == 0;
@@ -273,6 +285,9 @@ namespace CallAccountingSystem
             cboTime.SelectedIndex = objSettings.SMDRAutoSaveTime.Hour;
         }
 
+        /// <summary>
+        /// Shows the values of one alert; the colours are ARGB values.
+        /// </summary>
         private void ShowAlert(AlertPage alert, int fontColour, int bgColour, bool blink, string sound, int interval, int repeat, int duration, double soundDuration)
         {
             alert.btnFontColour.BackColor = Color.FromArgb(fontColour);
@@ -285,21 +300,26 @@ namespace CallAccountingSystem
             alert.txtSoundDuration.Text = soundDuration.ToString();
         }
 
+        /// <summary>
+        /// Reads the result of query from the database. Returns null when the database cannot be
+        /// read.
+        /// </summary>
         private DataTable ReadTable(string query)
         {
-            using (SQLiteConnection cnn = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
+            using (SQLiteConnection objConnection = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
             {
                 try
                 {
-                    cnn.SetPassword(ConstantValue.casPassWord);
-                    cnn.Open();
-                    DataSet ds = new DataSet("DS");
-                    new SQLiteDataAdapter(query, cnn).Fill(ds, "Table");
-                    return ds.Tables["Table"];
+                    objConnection.SetPassword(ConstantValue.casPassWord);
+                    objConnection.Open();
+                    DataSet objDataSet = new DataSet("DS");
+                    SQLiteDataAdapter objAdaptor = new SQLiteDataAdapter(query, objConnection);
+                    objAdaptor.Fill(objDataSet, "Table");
+                    return objDataSet.Tables["Table"];
                 }
-                catch (SQLiteException ex)
+                catch (SQLiteException objSQLEx)
                 {
-                    objLog.Error(ex.Source, ex.StackTrace, ex.Message);
+                    objLog.Error(objSQLEx.Source, objSQLEx.StackTrace, objSQLEx.Message);
                     return null;
                 }
             }
@@ -307,6 +327,9 @@ namespace CallAccountingSystem
         #endregion
 
         #region Events
+        /// <summary>
+        /// Shows the page of the selected node.
+        /// </summary>
         private void tvOptions_AfterSelect(object sender, TreeViewEventArgs e)
         {
             SelectedNode = e.Node.Index;
@@ -316,46 +339,16 @@ namespace CallAccountingSystem
             }
         }
 
+        /// <summary>
+        /// A colour button: the colour picked becomes its background colour.
+        /// </summary>
         private void btnColour_Click(object sender, EventArgs e)
         {
-            using (ColorDialog dialog = new ColorDialog())
+            using (ColorDialog objColorDialog = new ColorDialog())
             {
-                dialog.Color = ((Button)sender).BackColor;
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                    ((Button)sender).BackColor = dialog.Color;
-            }
-        }
-
-        private void btnSound_Click(object sender, EventArgs e)
-        {
-            using (OpenFileDialog dialog = new OpenFileDialog())
-            {
-                dialog.Filter = objMultilingual.GetText("Sound files", "Sound files") + " (*.wav)|*.wav";
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                    ((TextBox)((Button)sender).Tag).Text = dialog.FileName;
-            }
-        }
-
-        private void btnLanguageFile_Click(object sender, EventArgs e)
-        {
-            using (OpenFileDialog dialog = new OpenFileDialog())
-            {
-                dialog.Filter = objMultilingual.GetText("Language files", "Language files") + " (*.xml)|*.xml";
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                {
-                    txtLanguageFile.Text = dialog.FileName;
-                    rbAdded.Checked = true;
-                }
-            }
-        }
-
-        private void btnAutoSavePath_Click(object sender, EventArgs e)
-        {
-            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
-            {
-                dialog.SelectedPath = txtAutoSavePath.Text;
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                    txtAutoSavePath.Text = dialog.SelectedPath;
+                objColorDialog.Color = ((Button)sender).BackColor;
+                if (objColorDialog.ShowDialog(this) == DialogResult.OK)
+                    ((Button)sender).BackColor = objColorDialog.Color;
             }
         }
 
@@ -377,11 +370,6 @@ namespace CallAccountingSystem
             int[] wakeUpValues = CheckAlert(wakeUp, 3, maxValue);
             if (wakeUpValues == null)
                 return;
-            if (chkAutoSave.Checked && !Directory.Exists(txtAutoSavePath.Text))
-            {
-                Refuse(5, txtAutoSavePath, "The auto-save folder does not exist.");
-                return;
-            }
 
             // The language: a pre-installed row, or row 10 with the added file copied into the
             // Language folder, where Multilingual looks for it.
@@ -422,43 +410,43 @@ namespace CallAccountingSystem
                 "WakeUpSoundDuration = @wakeUpSoundDuration, DateFormat = @dateFormat, AutoSave_Checked = @autoSaveChecked, " +
                 "AutoSave_Path = @autoSavePath, AutoSave_Frequency = @autoSaveFrequency, AutoSave_DayOfWeek = @dayOfWeek, " +
                 "AutoSave_DayOfMonth = @dayOfMonth, AutoSave_Time = @autoSaveTime, AutoSave_DateTime = @autoSaveDateTime";
-            using (SQLiteConnection cnn = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
+            using (SQLiteConnection objConnection = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
             {
                 try
                 {
-                    cnn.SetPassword(ConstantValue.casPassWord);
-                    cnn.Open();
-                    using (SQLiteTransaction trans = cnn.BeginTransaction())
+                    objConnection.SetPassword(ConstantValue.casPassWord);
+                    objConnection.Open();
+                    using (SQLiteTransaction Transact = objConnection.BeginTransaction())
                     {
-                        SQLiteCommand cmd = new SQLiteCommand(query, cnn);
-                        cmd.Parameters.AddWithValue("@displayMinimize", rbTray.Checked ? 1 : 0);
-                        cmd.Parameters.AddWithValue("@languageID", newLanguageID);
-                        cmd.Parameters.AddWithValue("@preOrAdd", newPreOrAdd);
-                        cmd.Parameters.AddWithValue("@emergencyNo", txtEmergencyNo.Text.Trim());
-                        AddAlertParameters(cmd, "@emergency", emergency, emergencyValues);
-                        AddAlertParameters(cmd, "@wakeUp", wakeUp, wakeUpValues);
-                        cmd.Parameters.AddWithValue("@dateFormat", cboDateFormat.SelectedIndex);
-                        cmd.Parameters.AddWithValue("@autoSaveChecked", chkAutoSave.Checked ? 1 : 0);
-                        cmd.Parameters.AddWithValue("@autoSavePath", txtAutoSavePath.Text);
-                        cmd.Parameters.AddWithValue("@autoSaveFrequency", cboFrequency.SelectedIndex);
-                        cmd.Parameters.AddWithValue("@dayOfWeek", cboDayOfWeek.SelectedIndex);
-                        cmd.Parameters.AddWithValue("@dayOfMonth", cboDayOfMonth.SelectedIndex + 1);
-                        cmd.Parameters.AddWithValue("@autoSaveTime", cboTime.Text);
+                        SQLiteCommand objCommand = new SQLiteCommand(query, objConnection);
+                        objCommand.Parameters.AddWithValue("@displayMinimize", rbTray.Checked ? 1 : 0);
+                        objCommand.Parameters.AddWithValue("@languageID", newLanguageID);
+                        objCommand.Parameters.AddWithValue("@preOrAdd", newPreOrAdd);
+                        objCommand.Parameters.AddWithValue("@emergencyNo", txtEmergencyNo.Text.Trim());
+                        AddAlertParameters(objCommand, "@emergency", emergency, emergencyValues);
+                        AddAlertParameters(objCommand, "@wakeUp", wakeUp, wakeUpValues);
+                        objCommand.Parameters.AddWithValue("@dateFormat", cboDateFormat.SelectedIndex);
+                        objCommand.Parameters.AddWithValue("@autoSaveChecked", chkAutoSave.Checked ? 1 : 0);
+                        objCommand.Parameters.AddWithValue("@autoSavePath", txtAutoSavePath.Text);
+                        objCommand.Parameters.AddWithValue("@autoSaveFrequency", cboFrequency.SelectedIndex);
+                        objCommand.Parameters.AddWithValue("@dayOfWeek", cboDayOfWeek.SelectedIndex);
+                        objCommand.Parameters.AddWithValue("@dayOfMonth", cboDayOfMonth.SelectedIndex + 1);
+                        objCommand.Parameters.AddWithValue("@autoSaveTime", cboTime.Text);
                         // Already due, so the main form's auto-save timer works out the first save
                         // time from the new schedule on its next tick; half a minute back keeps
                         // that tick out of the few seconds in which it would save at once.
-                        cmd.Parameters.AddWithValue("@autoSaveDateTime", DateTime.Now.AddSeconds(-30).ToString());
-                        cmd.ExecuteNonQuery();
+                        objCommand.Parameters.AddWithValue("@autoSaveDateTime", DateTime.Now.AddSeconds(-30).ToString());
+                        objCommand.ExecuteNonQuery();
 
-                        cmd = new SQLiteCommand("update languages set filename = @filename where ID = 10", cnn);
-                        cmd.Parameters.AddWithValue("@filename", newLanguageFile);
-                        cmd.ExecuteNonQuery();
-                        trans.Commit();
+                        objCommand = new SQLiteCommand("update languages set filename = @filename where ID = 10", objConnection);
+                        objCommand.Parameters.AddWithValue("@filename", newLanguageFile);
+                        objCommand.ExecuteNonQuery();
+                        Transact.Commit();
                     }
                 }
-                catch (SQLiteException ex)
+                catch (SQLiteException objSQLEx)
                 {
-                    objLog.Error(ex.Source, ex.StackTrace, ex.Message);
+                    objLog.Error(objSQLEx.Source, objSQLEx.StackTrace, objSQLEx.Message);
                     objLog.Debug("Options", "btnOK_Click", "440", "Fail to write database.");
                     MessageBox.Show(objMultilingual.GetText("Fail to write database. The database maybe used by other processes, please try again later.",
                         "Fail to write database. The database maybe used by other processes, please try again later."),
@@ -508,18 +496,26 @@ namespace CallAccountingSystem
             return values;
         }
 
-        private void AddAlertParameters(SQLiteCommand cmd, string prefix, AlertPage alert, int[] values)
+        /// <summary>
+        /// Adds the values of one alert page to the Settings update, its parameter names starting
+        /// with prefix; values are those CheckAlert returned.
+        /// </summary>
+        private void AddAlertParameters(SQLiteCommand objCommand, string prefix, AlertPage alert, int[] values)
         {
-            cmd.Parameters.AddWithValue(prefix + "FontColour", alert.btnFontColour.BackColor.ToArgb());
-            cmd.Parameters.AddWithValue(prefix + "BGColour", alert.btnBGColour.BackColor.ToArgb());
-            cmd.Parameters.AddWithValue(prefix + "Blink", alert.chkBlink.Checked ? 1 : 0);
-            cmd.Parameters.AddWithValue(prefix + "Sound", alert.txtSound.Text);
-            cmd.Parameters.AddWithValue(prefix + "Interval", values[0]);
-            cmd.Parameters.AddWithValue(prefix + "Repeat", values[1]);
-            cmd.Parameters.AddWithValue(prefix + "Duration", values[2]);
-            cmd.Parameters.AddWithValue(prefix + "SoundDuration", double.Parse(alert.txtSoundDuration.Text));
+            objCommand.Parameters.AddWithValue(prefix + "FontColour", alert.btnFontColour.BackColor.ToArgb());
+            objCommand.Parameters.AddWithValue(prefix + "BGColour", alert.btnBGColour.BackColor.ToArgb());
+            objCommand.Parameters.AddWithValue(prefix + "Blink", alert.chkBlink.Checked ? 1 : 0);
+            objCommand.Parameters.AddWithValue(prefix + "Sound", alert.txtSound.Text);
+            objCommand.Parameters.AddWithValue(prefix + "Interval", values[0]);
+            objCommand.Parameters.AddWithValue(prefix + "Repeat", values[1]);
+            objCommand.Parameters.AddWithValue(prefix + "Duration", values[2]);
+            objCommand.Parameters.AddWithValue(prefix + "SoundDuration", double.Parse(alert.txtSoundDuration.Text));
         }
 
+        /// <summary>
+        /// Refuses a value: shows page with control focused and the message in the display
+        /// language.
+        /// </summary>
         private void Refuse(int page, Control control, string message)
         {
             objLog.Debug("Options", "Refuse", "500", "Refused: " + message);
