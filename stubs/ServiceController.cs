@@ -16,6 +16,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Threading;
@@ -49,16 +51,23 @@ namespace CallAccountingSystem
                 if (Pid() == 0)
                     File.Delete(lockFile);
                 Run("mono-service", "-l:" + lockFile + " -d:" + ConstantValue.startupPath + " CAS_WinService.exe").WaitForExit();
-                // mono-service puts the service in the background; it has started once its id is
-                // in the lock file.
-                for (int i = 0; i < 100 && Pid() == 0; i++)
+                // mono-service puts the service in the background and writes its id to the lock
+                // file. The control manager reports a service running once its OnStart has
+                // returned: here, once its listener on 127.0.0.1:48888 is open (looked up, not
+                // connected to: the service keeps one client). One that ends at start, or is not
+                // running within the control manager's 30 s, has not started.
+                for (int i = 0; i < 300 && !(Pid() > 0 && Listening()); i++)
+                {
+                    if (!Alive())
+                        break;
                     Thread.Sleep(100);
+                }
             }
             else if (ServiceName == web && File.Exists(webScript))
             {
                 webHost = Run("sh", webScript + " start " + ConstantValue.startupPath);
             }
-            if (Pid() == 0)
+            if (Pid() == 0 || (ServiceName == service && !Listening()))
                 throw new InvalidOperationException("Cannot start service " + ServiceName + " on computer '.'.");
         }
 
@@ -76,6 +85,9 @@ namespace CallAccountingSystem
                     Thread.Sleep(100);
                 if (IsService(pid))
                     kill(pid, 9);
+                // Stopped once the ended process has closed its listener.
+                for (int i = 0; i < 20 && Listening(); i++)
+                    Thread.Sleep(100);
                 File.Delete(lockFile);
             }
             else
@@ -105,6 +117,26 @@ namespace CallAccountingSystem
                 return host != null && !host.HasExited ? host.Id : 0;
             }
             throw new InvalidOperationException("Service " + ServiceName + " was not found on computer '.'.");
+        }
+
+        private static bool Alive()
+        {
+            // A process of the service lives: mono-service's, or the service it runs.
+            foreach (string process in Directory.GetDirectories("/proc"))
+            {
+                int pid;
+                if (int.TryParse(Path.GetFileName(process), out pid) && IsService(pid))
+                    return true;
+            }
+            return false;
+        }
+
+        private static bool Listening()
+        {
+            // Mono's GetActiveTcpListeners also lists connections of the port (TIME_WAIT), so the
+            // listener is looked up by its state.
+            return Array.Exists(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(),
+                connection => connection.State == TcpState.Listen && connection.LocalEndPoint.Equals(new IPEndPoint(IPAddress.Loopback, 48888)));
         }
 
         private static bool IsService(int pid)

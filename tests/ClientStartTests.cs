@@ -202,6 +202,9 @@ namespace CallAccounting.Tests
             Assert.True(Said("CAS_WinService.exe reopened automatically."));
             Assert.Equal(ServiceControllerStatus.Running, service.Status);
             Assert.NotEqual(pid, int.Parse(System.IO.File.ReadAllLines(Install.Path("CAS_WinService.lock"))[0]));
+            // the client listens to the restarted service again, so its messages reach the main window
+            var listener = Get<ClientListener>("objListener");
+            Assert.True(listener.listenThread != null && listener.listenThread.IsAlive);
         }
     }
 }
