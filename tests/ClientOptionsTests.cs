@@ -47,6 +47,7 @@ namespace CallAccounting.Tests
         sealed class MessageBoxes : IDisposable
         {
             public int Count;
+            public string Text;   // of the last one
             readonly System.Threading.Timer timer;
             public MessageBoxes() { timer = new System.Threading.Timer(_ => Close(), null, 100, 100); }
             void Close()
@@ -54,6 +55,7 @@ namespace CallAccounting.Tests
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToArray())
                 {
                     Interlocked.Increment(ref Count);
+                    Text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
                     box.BeginInvoke((Action)box.Close);
                 }
             }
@@ -172,15 +174,23 @@ namespace CallAccounting.Tests
             typeof(CasMainFm).GetMethod("objAutoSaveTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
         }
 
-        [Fact]
-        public void AnAutoSaveThatFallsDueWritesTheUnsavedRowsAndMarksThem()
+        /// <summary>An empty auto-save folder, set daily at 00:00, and SMDR rows (Raw_Data, PBX_Number, Auto_Saved, Error, Call_Type).</summary>
+        static string AutoSaveFolder(string rows)
         {
             string folder = Path.Combine(Path.GetTempPath(), "cas-autosave-test");
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
             Directory.CreateDirectory(folder);
             Install.Execute("update settings set AutoSave_Checked = 1, AutoSave_Path = @p0, AutoSave_Frequency = 0, AutoSave_Time = '00:00'", folder);
-            Install.Execute("insert into SMDR (Raw_Data, PBX_Number, Auto_Saved, Error, Call_Type) values ('old', 1, 1, 0, 3), ('first', 1, 0, 0, 3), ('a,b', 2, 0, 0, 3)");
+            Install.Execute("insert into SMDR (Raw_Data, PBX_Number, Auto_Saved, Error, Call_Type) values " + rows);
+            return folder;
+        }
 
+        [Fact]
+        public void AnAutoSaveThatFallsDueWritesTheUnsavedRowsAndMarksThem()
+        {
+            string folder = AutoSaveFolder("('old', 1, 1, 0, 3), ('first', 1, 0, 0, 3), ('a,b', 2, 0, 0, 3)");
+
+            while (DateTime.Now.Second < 3) Thread.Sleep(100);   // the due time falls in this minute
             using (var boxes = new MessageBoxes())
             {
                 Tick(AutoSaveForm(DateTime.Now.AddSeconds(-2)));
@@ -192,6 +202,25 @@ namespace CallAccounting.Tests
             Assert.Matches(@"^\d{14}\.CSV$", Path.GetFileName(csv));
             string sep = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
             Assert.Equal(new[] { "first" + sep + "1", (sep == "," ? "\"a,b\"" : "a,b") + sep + "2" }, File.ReadAllLines(csv));
+        }
+
+        /// <summary>
+        /// An auto-save that cannot mark the rows as saved, as another writer holds cas.db, keeps
+        /// them unsaved, leaves no CSV and says it failed.
+        /// </summary>
+        [Fact]
+        public void AnAutoSaveThatCannotMarkTheRowsKeepsThemUnsavedAndSaysSo()
+        {
+            string folder = AutoSaveFolder("('first', 1, 0, 0, 3)");
+            using (var writer = Install.Open())
+            using (writer.BeginTransaction())
+            using (var boxes = new MessageBoxes())
+            {
+                new CSVAutoSave().preformAutoSave();
+                Assert.Equal("CSV auto-save failed. The database may be corrupted.", boxes.Text);
+            }
+            Assert.Equal(1L, Install.Scalar("select count(*) from SMDR where Auto_Saved = 0"));
+            Assert.Empty(Directory.GetFiles(folder));
         }
 
         /// <summary>Next due time at AutoSave_Time 00:00: daily, weekly (three days on), monthly on a day, monthly day 0 = the 31st.</summary>

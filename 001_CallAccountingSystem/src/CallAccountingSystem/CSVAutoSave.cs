@@ -102,8 +102,6 @@ namespace CallAccountingSystem
                                 objLog.Debug("SMDR auto-save", "preformAutoSave", "278", "Auto save not complete, there are faulty data in databse.");
                                 objLog.Error(ex.Source, ex.StackTrace, ex.Message);
                             }
-                            if (i == objDataTable.Rows.Count - 1)
-                                done = true;
                         }
 
 						Writer.Close();					
@@ -177,17 +175,21 @@ namespace CallAccountingSystem
                         {
                             objLog.Debug("SMDR auto-save", "preformAutoSave", "348", "Fail to write database.");
                             objLog.Error(sqlEx.Source, sqlEx.StackTrace, sqlEx.Message);
-
+                            done = false;
                         }
                         connection.Close();
-                        objLog.Debug("SMDR auto-save", "preformAutoSave", "283", "Auto save completed.");
-                        MessageBox.Show(objMultilingual.GetText("SMDR data has been successfully auto-saved on ", "SMDR data has been successfully auto-saved on ") + DateTime.Now.ToString() + ".", objMultilingual.GetText("CSV Auto-Save", "CSV Auto-Save"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        if (done)
+                        {
+                            objLog.Debug("SMDR auto-save", "preformAutoSave", "283", "Auto save completed.");
+                            MessageBox.Show(objMultilingual.GetText("SMDR data has been successfully auto-saved on ", "SMDR data has been successfully auto-saved on ") + DateTime.Now.ToString() + ".", objMultilingual.GetText("CSV Auto-Save", "CSV Auto-Save"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
                     }
-                    else
+                    if (!done)
                     {
-                        // Removes the partial CSV so no incomplete export is left next to the
-                        // complete ones.
-                        File.Delete(path);
+                        // Removes the partial CSV, or the complete one of rows that could not be
+                        // marked as saved, so no export is left that the next run writes again.
+                        if (File.Exists(path))
+                            File.Delete(path);
                         MessageBox.Show(objMultilingual.GetText("CSV auto-save failed. The database may be corrupted.", "CSV auto-save failed. The database may be corrupted."), objMultilingual.GetText("CSV Auto-Save", "CSV Auto-Save"), MessageBoxButtons.OK, MessageBoxIcon.Stop);
                     }
 				}
