@@ -43,12 +43,15 @@ namespace CallAccounting.Tests
             }
         }
 
-        [Fact]
-        public void ADisconnectMessageNamesThePbxNumber()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]   // after the service dropped the connection and a request connected again
+        public void ADisconnectMessageNamesThePbxNumber(bool dropped)
         {
             string shown = null;
             using (var main = new MainWindow())
             {
+                if (dropped) main.DropAndRequest();
                 MainWindow.WhenShown(MainWindow.IsMessageBox, box => { shown = box.Text + ": " + MainWindow.MessageText(box); box.Close(); });
                 main.FromService("Disconnect^3\r\n");
                 Assert.True(MainWindow.WaitFor(() => shown != null));

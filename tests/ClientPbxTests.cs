@@ -71,17 +71,28 @@ namespace CallAccounting.Tests
             Click(Form, button);
         }
 
+        /// <summary>Whether the service's listener has taken this window's connection.</summary>
+        bool Accepted()
+        {
+            int port = ((IPEndPoint)((TcpClient)Get(listener, "client")).Client.LocalEndPoint).Port;
+            var peer = (TcpClient)Get(WinService.objListener, "tcpClient");
+            return peer != null && ((IPEndPoint)peer.Client.RemoteEndPoint).Port == port;
+        }
+
         /// <summary>Sends a message from the service's listener once it has taken this window's connection.</summary>
         public void FromService(string msg)
         {
-            int port = ((IPEndPoint)((TcpClient)Get(listener, "client")).Client.LocalEndPoint).Port;
-            Func<bool> accepted = () =>
-            {
-                var peer = (TcpClient)Get(WinService.objListener, "tcpClient");
-                return peer != null && ((IPEndPoint)peer.Client.RemoteEndPoint).Port == port;
-            };
-            Assert.True(WaitFor(accepted));
+            Assert.True(WaitFor(Accepted));
             WinService.objListener.SendMessageToClient(msg);
+        }
+
+        /// <summary>The service closes this window's connection; once both ends have let it go, a request connects again.</summary>
+        public void DropAndRequest()
+        {
+            Assert.True(WaitFor(Accepted));
+            ((TcpClient)Get(WinService.objListener, "tcpClient")).Close();
+            Assert.True(WaitFor(() => !listener.listenThread.IsAlive && Get(WinService.objListener, "tcpClient") == null));
+            listener.SendRequest("50");
         }
 
         public static void Click(Control form, string button) { ((Button)Get(form, button)).PerformClick(); }

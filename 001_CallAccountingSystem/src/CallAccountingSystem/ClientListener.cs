@@ -383,9 +383,10 @@ namespace CallAccountingSystem
                 serverEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 48888);
                 client.Connect(serverEndPoint);
 
-                // This is a foreground thread, so while it is blocked in Read it keeps the process
-                // alive until the service closes the connection.
+                // A background thread, so while it is blocked in Read it does not keep the process
+                // alive.
                 listenThread = new Thread(ListenFromService);
+                listenThread.IsBackground = true;
                 listenThread.Start();
             }
             catch (SocketException se)
@@ -417,7 +418,7 @@ namespace CallAccountingSystem
         private void ListenFromService()
         {
             // The loop runs until a read fails, the service closes the socket, or decoding fails.
-            // After that the client is closed and listening stops for good.
+            // After that the client is closed and listening stops until SendRequest connects again.
             while (true)
             {
                 msgFromService = "";
@@ -511,13 +512,17 @@ namespace CallAccountingSystem
 
             try
             {
-                // A lost connection is replaced with a new TcpClient. The listen thread still
-                // holds the old client, so responses on the new connection are not read.
-                if (!client.Connected)      // if previous connection to windows service is lost, re-connect it
+                // A lost connection (closed by the listen thread when it ended) is replaced with
+                // a new TcpClient, and a new listen thread reads the responses on it.
+                if (client.Client == null || !client.Connected)      // if previous connection to windows service is lost, re-connect it
                 {
+                    client.Close();
                     client = new TcpClient();
                     serverEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 48888);
                     client.Connect(serverEndPoint);
+                    listenThread = new Thread(ListenFromService);
+                    listenThread.IsBackground = true;
+                    listenThread.Start();
                 }
 
                 NetworkStream clientStream = client.GetStream();
