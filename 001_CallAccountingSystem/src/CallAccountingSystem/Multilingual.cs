@@ -59,8 +59,8 @@ namespace CallAccountingSystem
             SQLiteDataAdapter sdaSetting;
 
             // Collapses a doubled backslash when StartupPath already ends with one, as at a drive
-            // root.
-            path = path.Replace("\\\\", "\\");
+            // root; the leading one of a network share path stays.
+            path = path.Substring(0, 1) + path.Substring(1).Replace("\\\\", "\\");
             
             //Database connection.
             using (SQLiteConnection cnn = new SQLiteConnection("Data Source=" + ConstantValue.databasePath))
@@ -155,7 +155,7 @@ namespace CallAccountingSystem
                         string _id = "";
                         while (reader.Read())
                         {
-                            if (reader.Name == "item")
+                            if (reader.NodeType == XmlNodeType.Element && reader.Name == "item")
                             {
                                 _id = reader.GetAttribute("id");
                                 _id = _id.Replace("\\r\\n", "\r\n");
@@ -181,6 +181,9 @@ namespace CallAccountingSystem
                     }
                 }
                 catch (XmlException)
+                {
+                }
+                catch (IOException)
                 {
                 }
             }
