@@ -86,6 +86,9 @@ namespace CallAccountingSystem
         Settings objSettings = new Settings();
         SQLiteConnection objConnection = new SQLiteConnection("Data Source=" + ConstantValue.databasePath);
         private DateTime saveTime = new DateTime();
+        // One copy of each status image serves every cell formatting.
+        private static readonly Bitmap icoCross = global::CACallAccountingSystem.Properties.Resources.ico_cross;
+        private static readonly Bitmap icoTick = global::CACallAccountingSystem.Properties.Resources.ico_tick;
         private string date;
         private string time;
         private string ext;
@@ -1263,12 +1266,13 @@ namespace CallAccountingSystem
         {
             try
             {
-                Socket sck = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-
-                IPEndPoint ipep = new IPEndPoint(IPAddress.Parse("127.0.0.1"), port);
-                sck.Bind(ipep);
-                sck.Close();
-                return false;
+                using (Socket sck = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    IPEndPoint ipep = new IPEndPoint(IPAddress.Parse("127.0.0.1"), port);
+                    sck.Bind(ipep);
+                    sck.Close();
+                    return false;
+                }
             }
             catch (SocketException)
             {
@@ -1527,14 +1531,14 @@ namespace CallAccountingSystem
             }
             else
                 objAutoSaveTimer.Interval = 1000;
-            // The full date and time must match the due time. The alternatives after || compare
-            // only the seconds field against the due second plus 1 to 5.
+            // The date, hour and minute must match the due time, and the second must be the due
+            // second or up to 5 after it.
             if (DateTime.Now.Day == saveTime.Day && DateTime.Now.Month == saveTime.Month &&
                 DateTime.Now.Year == saveTime.Year && DateTime.Now.Hour == saveTime.Hour &&
-                DateTime.Now.Minute == saveTime.Minute && DateTime.Now.Second == saveTime.Second ||
+                DateTime.Now.Minute == saveTime.Minute && (DateTime.Now.Second == saveTime.Second ||
                 DateTime.Now.Second == saveTime.AddSeconds(1).Second || DateTime.Now.Second == saveTime.AddSeconds(2).Second ||
                 DateTime.Now.Second == saveTime.AddSeconds(3).Second || DateTime.Now.Second == saveTime.AddSeconds(4).Second ||
-                DateTime.Now.Second == saveTime.AddSeconds(5).Second)
+                DateTime.Now.Second == saveTime.AddSeconds(5).Second))
             {
                 performAutoSave = true;
                 objLog.Debug("Main Screen", "objAutoSaveTimer_Tick", "1438", "Set performAutoSave to true.");
@@ -2488,12 +2492,12 @@ namespace CallAccountingSystem
                 {
                     if (dgvMain.Rows[e.RowIndex].Cells["Valid"].Value.ToString() == "0")
                     {
-                        Bitmap bmp = new Bitmap(global::CACallAccountingSystem.Properties.Resources.ico_cross);
+                        Bitmap bmp = icoCross;
                         e.Value = bmp;
                     }
                     else
                     {
-                        Bitmap bmp1 = new Bitmap(global::CACallAccountingSystem.Properties.Resources.ico_tick);
+                        Bitmap bmp1 = icoTick;
                         e.Value = bmp1;
                     }
 
