@@ -34,12 +34,14 @@ namespace CallAccountingSystem
             {
                 deleteFile();
                 cloneFile();
-                copyUserTable();
+                if (File.Exists(ConstantValue.databasePath_demo))
+                    copyUserTable();
             }
             else if (!exist_demodb && exist_backup == true)
             {
                 cloneFile();
-                copyUserTable();         
+                if (File.Exists(ConstantValue.databasePath_demo))
+                    copyUserTable();         
             }
             else if(exist_demodb && !exist_backup)
             {
@@ -107,10 +109,9 @@ namespace CallAccountingSystem
                 DataTable dstUserTable = ds.Tables["settings"];                
                 SQLiteCommandBuilder builder = new SQLiteCommandBuilder(ada);
 
-                // Only the first existing demo row is marked for deletion. Any further demo rows
-                // stay and the copied rows are added beside them. Throws if the demo table is
-                // empty.
-                dstUserTable.Rows[0].Delete();
+                // Every existing demo row is marked for deletion, so the copied rows replace them.
+                foreach (DataRow row in dstUserTable.Rows)
+                    row.Delete();
 
                 //Copy data
                 for (int i = 0; i < srcUserTable.Rows.Count; ++i)
@@ -165,7 +166,7 @@ namespace CallAccountingSystem
             try
             {
                 // Throws if the demo file still exists. The error is only logged, and the user
-                // copy then runs against whatever file is there.
+                // copy then runs against whatever file is there, if any.
                 File.Copy(ConstantValue.databasePath_backup, ConstantValue.databasePath_demo);
             }
             catch (Exception x)
