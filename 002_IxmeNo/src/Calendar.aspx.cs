@@ -85,10 +85,10 @@ namespace IxmeNo
             {
                 //Set Language
                 cultureInfo = objMultilingual.GetCultureInfo();
-                cI = new System.Globalization.CultureInfo(cultureInfo, true);
 
                 if (cultureInfo != null && cultureInfo != "")
                 {
+                    cI = new System.Globalization.CultureInfo(cultureInfo, true);
                     System.Threading.Thread.CurrentThread.CurrentUICulture = cI;
                     System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(cI.Name);
                 }

@@ -156,10 +156,10 @@ namespace IxmeNo
             if (useEnglish != 10)
             {
                 String selectedLanguage = objMultilingual.GetCultureInfo();
-                CultureInfo ci = new CultureInfo(selectedLanguage, true);
                 // The culture is applied only when the language file names a non-empty culture.
                 if ((selectedLanguage != null) && (selectedLanguage != ""))
                 {
+                    CultureInfo ci = new CultureInfo(selectedLanguage, true);
                     Thread.CurrentThread.CurrentUICulture = ci;
                     Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(ci.Name);
                 }

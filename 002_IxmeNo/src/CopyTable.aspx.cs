@@ -169,10 +169,10 @@ namespace IxmeNo
             if (iSelectedLanguage != 10)
             {
                 string strCultureInfo = objMultilingual.GetCultureInfo();
-                System.Globalization.CultureInfo culturInfo = new System.Globalization.CultureInfo(strCultureInfo, true);
                 // An empty culture name leaves the thread culture unchanged.
                 if (strCultureInfo != null && strCultureInfo != "")
                 {
+                    System.Globalization.CultureInfo culturInfo = new System.Globalization.CultureInfo(strCultureInfo, true);
                     System.Threading.Thread.CurrentThread.CurrentUICulture = culturInfo;
                     System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(culturInfo.Name);
                 }

@@ -88,11 +88,9 @@ namespace IxmeNo
 			{
 				string strLangFullname = objMultilingual.GetCultureInfo();
 
-				// The CultureInfo is built before the empty check, so a null or empty name from
-				// GetCultureInfo is not guarded by that check.
-				CultureInfo ci = new CultureInfo(strLangFullname);
 				if (strLangFullname != null && strLangFullname != "")
 				{
+					CultureInfo ci = new CultureInfo(strLangFullname);
 					Thread.CurrentThread.CurrentUICulture = ci;
 					Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(ci.Name);
 				}
