@@ -59,6 +59,31 @@ namespace CallAccounting.Tests
             Assert.Equal("/Main.aspx", Path(d));
         }
 
+        [Fact]
+        public void LogInCountsFailuresSinceTheLastSuccessAndKeepsDefaultsForBlankLimits()
+        {
+            Install.Execute("UPDATE Users SET retry_next = '', retry_count = 0");
+            string ini = Install.Path("Limitation.ini"), limits = File.ReadAllText(ini);
+            File.WriteAllText(ini, Regex.Replace(limits, "(Connect|Login Retry|Login Interval|Session Timeout)=\\d+", "$1="));
+            try
+            {
+                // Blank limits keep their defaults (10 users, 3 tries); two failures before a
+                // success and one after it suspend no one.
+                var a = new Browser();
+                LogIn(a, "admin", "wrong");
+                LogIn(a, "admin", "wrong");
+                LogIn(a, "admin", "admin");
+                Assert.Equal("/Main.aspx", Path(a));
+                Assert.Contains("Invalid user or password.", LogIn(a, "admin", "wrong"));
+                LogIn(a, "admin", "admin");
+                Assert.Equal("/Main.aspx", Path(a));
+            }
+            finally
+            {
+                File.WriteAllText(ini, limits);
+            }
+        }
+
         /// <summary>Six calls on 1-6 March 2026 at 10:00: PBX 1 Tokyo and 2 Osaka.</summary>
         static void InsertCalls()
         {

@@ -211,12 +211,12 @@ namespace IxmeNo
                             this.iCurrentSession = 1;
 
                             TimeSpan timeout = new TimeSpan(0, 0, this.iTimeout);
-                            this.Session.Timeout = this.iTimeout;
+                            this.Session.Timeout = (int)Math.Ceiling(timeout.TotalMinutes);
 
                             this.Page.Cache.Insert(cacheUser, cacheUser, null, System.Web.Caching.Cache.NoAbsoluteExpiration, timeout, CacheItemPriority.NotRemovable, null);
                         }
 
-                        if (this.SaveActiveSession(this.iCurrentSession, username))
+                        if (this.SaveActiveSession(this.iCurrentSession, username) && this.SaveRetry(0, this.strNextRetry))
                         {
                             SessionData<String>.SetIntSessionData(this.Page.Session, "USER_USERNAME", username);
                             SessionData<String>.SetIntSessionData(this.Page.Session, "USER_SESSION", iCurrentSession.ToString());
@@ -437,7 +437,8 @@ namespace IxmeNo
                 {
                     IniFile myIni = new IniFile(WebConst.SETTINGS_INI);
 
-                    int.TryParse(myIni.IniReadValue("Client", "Connect"), out iMaxUser);
+                    if (!int.TryParse(myIni.IniReadValue("Client", "Connect"), out iMaxUser))
+                        iMaxUser = 10;
                 }
                 else
                 {
@@ -489,9 +490,12 @@ namespace IxmeNo
                 {
                     IniFile myIni = new IniFile(WebConst.SETTINGS_INI);
 
-                    int.TryParse(myIni.IniReadValue("browser", "Login Retry"), out this.iMaxRetry);
-                    int.TryParse(myIni.IniReadValue("browser", "Login Interval"), out this.iInterval);
-                    int.TryParse(myIni.IniReadValue("browser", "Session Timeout"), out this.iTimeout);
+                    if (!int.TryParse(myIni.IniReadValue("browser", "Login Retry"), out this.iMaxRetry))
+                        this.iMaxRetry = 3;
+                    if (!int.TryParse(myIni.IniReadValue("browser", "Login Interval"), out this.iInterval))
+                        this.iInterval = 10;
+                    if (!int.TryParse(myIni.IniReadValue("browser", "Session Timeout"), out this.iTimeout))
+                        this.iTimeout = 600;
                 }
                 else
                 {
@@ -591,7 +595,7 @@ namespace IxmeNo
 
             lock (this.databaseLock)
             {
-                SQLiteConnection conn = new SQLiteConnection(WebConst.DB_CONN);
+                SQLiteConnection conn = new SQLiteConnection(SessionData<string>.GetSessionData(this.Page.Session, "APPLICATION_CONNECTION_STRING", SessionData<string>.DEFAULT_APPLICATION_CONNECTION_STRING));
                 try
                 {
                     conn.SetPassword(WebConst.DB_PWD);
