@@ -77,6 +77,21 @@ namespace CallAccounting.Tests
             Assert.Equal("", NextCall("14:07").Contact_Name);
         }
 
+        [Fact]
+        public void ABlankContactLimitKeepsTheDefaultLimit()
+        {
+            string ini = Install.Path("Limitation.ini"), limits = File.ReadAllText(ini);
+            File.WriteAllText(ini, limits.Replace("Limit=2000", "Limit="));
+            try
+            {
+                Assert.Equal("Contact list successfully loaded.", Upload(OpenPage(), 1, "list.csv", Header + "\n" + Ken + "\n" + Acme + "\n"));
+            }
+            finally
+            {
+                File.WriteAllText(ini, limits);
+            }
+        }
+
         /// <summary>Refusals: the file type, the [contact] Limit, and the column checks (count, header, values).</summary>
         [Theory]
         [InlineData("list.txt", 0, null, "Cannot load a file with incorrect extension.")]

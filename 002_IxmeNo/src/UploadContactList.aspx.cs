@@ -531,9 +531,8 @@ namespace IxmeNo
         {
             logger.Debug(DEBUGLOG.UPLOAD, "Ln 474", "GetMaxContactList: Start");
 
-            // 2000 is kept when the settings file is missing or a read fails, but a failed
-            // TryParse sets the limit to 0, so a blank or non-numeric Limit rejects any list with
-            // one or more contacts.
+            // 2000 is kept when the settings file is missing, a read fails or Limit is blank or
+            // not a number.
             int iMaxContact = 2000;
 
             try
@@ -541,16 +540,15 @@ namespace IxmeNo
                 if (File.Exists(WebConst.SETTINGS_INI))
                 {
                     IniFile ini = new IniFile(WebConst.SETTINGS_INI);
-                    Int32.TryParse(ini.IniReadValue("contact", "Limit"), out iMaxContact);
+                    if (!Int32.TryParse(ini.IniReadValue("contact", "Limit"), out iMaxContact))
+                        iMaxContact = 2000;
                 }
                 else
                 {
                     //create file.
-                    File.Create(WebConst.SETTINGS_INI);
+                    File.Create(WebConst.SETTINGS_INI).Close();
 
-                    // The existence check and File.Create use the setting as given, while the ini
-                    // writer uses the mapped server path, so the two can refer to different files.
-                    IniFile ini = new IniFile(HttpContext.Current.Server.MapPath(WebConst.SETTINGS_INI));
+                    IniFile ini = new IniFile(WebConst.SETTINGS_INI);
                     ini.IniWriteValue("errorlog", "Capacity", "10");
                     ini.IniWriteValue("errorlog", "Filecount", "5");
                     ini.IniWriteValue("debuglog", "Valid", "1");
@@ -784,7 +782,7 @@ namespace IxmeNo
             // Rows are matched to controls by position, so the query must return at most nine PBXs
             // for controls 0 to 8 to exist; a missing control throws inside the try and that row
             // is skipped after logging.
-            for (int count = 0; count < ds.Tables[0].Rows.Count; count++)
+            for (int count = 0; ds.Tables.Count > 0 && count < ds.Tables[0].Rows.Count; count++)
             {
                 try
                 {
@@ -982,8 +980,7 @@ namespace IxmeNo
             catch (Exception ex)
             {
                 logger.Error(ex.Source, ex.StackTrace, ex.Message);
-                // On failure the empty DataSet has no tables, so DisplayTable's Tables[0] access
-                // throws outside its try block.
+                // On failure the empty DataSet has no tables, and DisplayTable shows no rows.
                 ShowDatabaseError();
             }
 
