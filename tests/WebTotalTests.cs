@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -30,8 +31,9 @@ namespace CallAccounting.Tests
             }
         }
 
-        /// <summary>Total.aspx for PBX 1, 1-31 March 2026: the date boxes in the order the calendar link names them.</summary>
-        static string ApplyMarch(Browser b)
+        /// <summary>Total.aspx for PBX 1, 1-31 March 2026: the date boxes in the order the calendar link names them;
+        /// before runs just before Apply.</summary>
+        static string ApplyMarch(Browser b, Action before = null)
         {
             b.Get("Total.aspx");
             b.Post("__EVENTTARGET", C + "ddl_total_pbx", C + "ddl_total_pbx", "1");
@@ -40,6 +42,7 @@ namespace CallAccounting.Tests
             var f = new List<string> { C + "btn_t_apply", "Apply", C + "chk_tot_startdate", "on", C + "chk_tot_enddate", "on" };
             for (int i = 0; i < 3; i++)
                 f.AddRange(new[] { C + "tbx_tot_startdate" + s.Groups[i + 1].Value, dmy[i], C + "tbx_tot_enddate" + s.Groups[i + 1].Value, end[i] });
+            if (before != null) before();
             return b.Post(f.ToArray());
         }
 
@@ -71,6 +74,30 @@ namespace CallAccounting.Tests
             Assert.Contains("1:Tokyo Section: All Start Date: " + new DateTime(2026, 3, 1).ToShortDateString() + " End Date: "
                 + new DateTime(2026, 3, 31).ToShortDateString() + " Section :Sales 4.08 EUR 101 Alice 3.75EUR 102 Bob 0.33EUR Section :Others 1.10 EUR 103 1.10EUR",
                 Text(Regex.Match(b.Html, "id=\"ctl00_printContainer\"[^>]*>(.*?</table>)</div>", RegexOptions.Singleline).Groups[1].Value));
+        }
+
+        [Fact]
+        public void TotalsReadTheDatesInTheCultureOfTheirOwnSession()
+        {
+            InsertCalls();
+            Install.Execute("INSERT OR IGNORE INTO Users (username, password, retry_count, active_session, display) SELECT 'clerk', password, 0, '', 20 FROM Users WHERE username = 'admin'");
+            Directory.CreateDirectory(Install.Path("Language"));
+            File.WriteAllText(Install.Path("Language/web-ja.xml"), "<language><descriptor><culture_info>ja-JP</culture_info></descriptor></language>");
+            Install.Execute("INSERT OR REPLACE INTO Languages VALUES (21, 'Japanese', 'web-ja.xml')");
+            var a = new Browser();
+            WebTests.LogIn(a, "admin", "admin");
+            Install.Execute("UPDATE Settings SET Display_Languages = 21");
+            try
+            {
+                // A user of a year-first culture opens the totals between the first user's load and Apply.
+                var b = new Browser();
+                string page = ApplyMarch(a, () => { WebTests.LogIn(b, "clerk", "admin"); b.Get("Total.aspx"); });
+                Assert.Contains("Section :Sales", Text(page));
+            }
+            finally
+            {
+                Install.Execute("UPDATE Settings SET Display_Languages = 100");
+            }
         }
 
         [Fact]

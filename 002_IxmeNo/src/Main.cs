@@ -74,8 +74,8 @@ namespace IxmeNo
         protected Label lbl_0_records_msg;
 
         // declaration for date time format
-        public static string strDateTimeFormat = "";
-        public static string strDateTimeSeparator = "";
+        public string strDateTimeFormat = "";
+        public string strDateTimeSeparator = "";
 
         /// <summary>
         /// This even set the PageSelected in Master page.
@@ -94,15 +94,14 @@ namespace IxmeNo
         protected void Page_Load(object sender, EventArgs e)
         {
             this.Literal1.Text = "";
+            // Provide datetime format according to current .net framework
+            strDateTimeSeparator = DateTimeFormatInfo.CurrentInfo.DateSeparator;
+            strDateTimeFormat = DateTimeFormatInfo.CurrentInfo.ShortDatePattern;
             if (!Page.IsPostBack)
             {
                 // enable / disable the date text boxes when the check boxes are clicked
                 this.chk_startdate.Attributes["onclick"] = "CheckBoxChange(this,'" + this.tbx_startdate0.ClientID + "','" + this.tbx_startdate1.ClientID + "','" + this.tbx_startdate2.ClientID + "');";
                 this.chk_enddate.Attributes["onclick"] = "CheckBoxChange(this,'" + this.tbx_enddate0.ClientID + "','" + this.tbx_enddate1.ClientID + "','" + this.tbx_enddate2.ClientID + "');";
-
-                // Provide datetime format according to current .net framework
-                strDateTimeSeparator = DateTimeFormatInfo.CurrentInfo.DateSeparator;
-                strDateTimeFormat = DateTimeFormatInfo.CurrentInfo.ShortDatePattern;
 
                 // set date format based on format string
                 SetDateFormat();
@@ -465,6 +464,7 @@ namespace IxmeNo
                                 // exception handling if there is error during conversion
                                 if (!long.TryParse(o.ToString(), out lTmp))
                                 {
+                                    iCounter++;
                                     continue;
                                 }
                                 DateTime dtTmp = DateTime.FromFileTimeUtc(lTmp);
@@ -967,8 +967,10 @@ namespace IxmeNo
             // Do not display the pager if there are no paging and no records found
             if (iTotalRecords <= iRowPerPage)
             {
-                topPagerRow.Visible = false;
-                bottomPagerRow.Visible = false;
+                if (topPagerRow != null)
+                    topPagerRow.Visible = false;
+                if (bottomPagerRow != null)
+                    bottomPagerRow.Visible = false;
                 return;
             }
 
@@ -1464,7 +1466,7 @@ namespace IxmeNo
             // The short date pattern is split into three parts on the date separator. The first
             // letter of each part, d, m or y, picks the script handlers for the text box in that
             // position.
-            string[] strArray = Main.strDateTimeFormat.Split(dateTimeSeparator[0]);
+            string[] strArray = this.strDateTimeFormat.Split(dateTimeSeparator[0]);
 
             // attach javascript to onchange textbox event [for auto-next-focus purposes]
             string js_startDateTextboxOnChange = "Validate_" + strArray[0][0].ToString().ToLower() + "(this);";
@@ -1601,7 +1603,7 @@ namespace IxmeNo
         private HtmlInputText GetDateInput(char timeCategory, bool startDate)
         {
             char[] dateTimeSeparator = strDateTimeSeparator.ToCharArray();
-            string[] strArray = Main.strDateTimeFormat.Split(dateTimeSeparator[0]);
+            string[] strArray = this.strDateTimeFormat.Split(dateTimeSeparator[0]);
             Control c = null;
             // The box returned is the one whose pattern part starts with the given letter. If no
             // part matches, the result is null.

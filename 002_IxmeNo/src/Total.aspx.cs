@@ -20,11 +20,10 @@ namespace IxmeNo
         public const String Path = "~/Total.aspx";
 
         /// <summary>
-        /// These fields are static, so one value is shared by all requests in the application
-        /// domain. Each first load of the page overwrites it with the current culture's values.
+        /// The date pattern and separator of the culture of this request, set at each load.
         /// </summary>
-        public static String strDateTimeFormat = "";
-        public static String strDateTimeSeparator = "";
+        public String strDateTimeFormat = "";
+        public String strDateTimeSeparator = "";
 
         protected override void OnPreLoad(EventArgs e)
         {
@@ -37,6 +36,12 @@ namespace IxmeNo
         {
             logger.Debug(DEBUGLOG.TOTAL, Common.GetLineNumber(), GetFunctionName() + WebConst.LOG_START);
 
+            // Get Date Time Separator
+            strDateTimeSeparator = DateTimeFormatInfo.CurrentInfo.DateSeparator;
+
+            //get date time format
+            strDateTimeFormat = DateTimeFormatInfo.CurrentInfo.ShortDatePattern;
+
             if (!IsPostBack)
             {
                 chk_tot_startdate.Attributes["onclick"] = "CheckBoxChange(this,'"
@@ -48,12 +53,6 @@ namespace IxmeNo
                     + tbx_tot_enddate0.ClientID + "','"
                     + tbx_tot_enddate1.ClientID + "','"
                     + tbx_tot_enddate2.ClientID + "');";
-
-                // Get Date Time Separator
-                strDateTimeSeparator = DateTimeFormatInfo.CurrentInfo.DateSeparator;
-
-                //get date time format
-                strDateTimeFormat = DateTimeFormatInfo.CurrentInfo.ShortDatePattern;
 
                 SetDateFormat();
 
@@ -1436,7 +1435,7 @@ namespace IxmeNo
                 while (reader.HasRows && reader.Read())
                 {
                     //empty entries are collected under Others
-                    if (reader.GetValue(0).Equals("") || reader.GetValue(0).Equals(" "))
+                    if (reader.IsDBNull(0) || reader.GetValue(0).Equals("") || reader.GetValue(0).Equals(" "))
                     {
                         haveEmptyEntry = true;
                         continue;
