@@ -59,10 +59,10 @@ namespace IxmeNo
         public const int DEFAULT_LIST_MAIN_GRIDVIEW_LASTPAGE = 10;
 
         /// <summary>
-        /// Static DataSet defaults are created once per application domain and handed out by
-        /// reference through GetSessionData.
+        /// Each read of an object default (DataSet, Hashtable, ColorSettings) gives a new object,
+        /// so no two sessions that fall back to it share one.
         /// </summary>
-        public static DataSet DEFAULT_LIST_MAIN_DATASET = new DataSet();
+        public static DataSet DEFAULT_LIST_MAIN_DATASET { get { return new DataSet(); } }
 
         // For Total page
         public const String TOTAL_PBX = "TOTAL_PBX"; // STRING
@@ -88,7 +88,7 @@ namespace IxmeNo
         public const String DEFAULT_TOTAL_SECTION = "";
         public const long DEFAULT_TOTAL_START_DATE = -1;
         public const long DEFAULT_TOTAL_END_DATE = -1;
-        public static DataSet DEFAULT_TOTAL_DATASET = new DataSet();
+        public static DataSet DEFAULT_TOTAL_DATASET { get { return new DataSet(); } }
         public static Table DEFAULT_TOTAL_CONTROLS = null;
 
         // For Application Level
@@ -112,8 +112,8 @@ namespace IxmeNo
         public const bool DEFAULT_APPLICATION_RETURN_VALUE = false;
         public const int DEFAULT_APPLICATION_STATUS = 0;
         public const OperationTypeEnum DEFAULT_APPLICATION_OPERATION_TYPE = OperationTypeEnum.NONE;
-        public static System.Collections.Hashtable DEFAULT_APPLICATION_SETTING = new System.Collections.Hashtable();
-        public static ColorSettings DEFAULT_APPLICATION_COLOR_SETTING = new ColorSettings();
+        public static System.Collections.Hashtable DEFAULT_APPLICATION_SETTING { get { return new System.Collections.Hashtable(); } }
+        public static ColorSettings DEFAULT_APPLICATION_COLOR_SETTING { get { return new ColorSettings(); } }
         public const int DEFAULT_APPLICATION_DECIMAL_TOTAL = 0;
         public const int DEFAULT_APPLICATION_DECIMAL_MAIN = 0;
         public const String DEFAULT_APPLICATION_CURRENCY_TOTAL = "";
@@ -139,20 +139,20 @@ namespace IxmeNo
         /// multi-setting page.
         /// </summary>
         public const String DEFAULT_SELECTED_OPE = "O";
-        public static System.Data.DataSet DEFAULT_CO_DATASET = new System.Data.DataSet();
+        public static System.Data.DataSet DEFAULT_CO_DATASET { get { return new System.Data.DataSet(); } }
 
         public const String CO_DATASET = "CO_DATASET";
 
-        public static System.Data.DataSet DEFAULT_CHARGE_TABLE_DATASET = new System.Data.DataSet();
-        public static System.Data.DataSet DEFAULT_CHARGE_TABLE_LEADING_DIGIT_DATASET = new System.Data.DataSet();
+        public static System.Data.DataSet DEFAULT_CHARGE_TABLE_DATASET { get { return new System.Data.DataSet(); } }
+        public static System.Data.DataSet DEFAULT_CHARGE_TABLE_LEADING_DIGIT_DATASET { get { return new System.Data.DataSet(); } }
         public const String CHARGE_TABLE_DATASET = "CHARGE_TABLE_DATASET";
         public const String CHARGE_TABLE_LEADING_DIGIT_DATASET = "CHARGE_TABLE_LEADING_DIGIT_DATASET";
         public const String CHARGE_TABLE_SELECTED_TABLE_NAME = "CHARGE_TABLE_SELECTED_TABLE_NAME";
         public const String DEFAULT_CHARGE_TABLE_SELECTED_TABLE_NAME = "";
 
-        public static System.Data.DataSet DEFAULT_TIME_TABLE_DATASET = new System.Data.DataSet();
-        public static System.Data.DataSet DEFAULT_TIME_SETTING_DATASET = new System.Data.DataSet();
-        public static System.Data.DataSet DEFAULT_TIME_SETTING_DATASET_TEMP = new System.Data.DataSet();
+        public static System.Data.DataSet DEFAULT_TIME_TABLE_DATASET { get { return new System.Data.DataSet(); } }
+        public static System.Data.DataSet DEFAULT_TIME_SETTING_DATASET { get { return new System.Data.DataSet(); } }
+        public static System.Data.DataSet DEFAULT_TIME_SETTING_DATASET_TEMP { get { return new System.Data.DataSet(); } }
         public const String TIME_TABLE_DATASET = "TIME_TABLE_DATASET";
         public const String TIME_TABLE_SELECTED_TABLE = "TIME_TABLE_SELECTED_TABLE";
         public const String TIME_SETTING_DATASET = "TIME_SETTING_DATASET";
@@ -162,7 +162,7 @@ namespace IxmeNo
         /// </summary>
         public const int DEFAULT_TIME_TABLE_SELECTED_TABLE = -1;
 
-        public static DataSet DEFAULT_HOLIDAY_TABLE_DATASET = new DataSet();
+        public static DataSet DEFAULT_HOLIDAY_TABLE_DATASET { get { return new DataSet(); } }
         public const String HOLIDAY_TABLE_DATASET = "HOLIDAY_TABLE_DATASET";
 
         public const String CALL_CHARGE_COPY_SOURCE = "CALL_CHARGE_COPY_SOURCE";
@@ -186,10 +186,8 @@ namespace IxmeNo
             }
             else
             {
-                // The default object itself is placed in the session, not a copy. For static
-                // DataSet defaults such as DEFAULT_TIME_SETTING_DATASET, every session that falls
-                // back shares that one instance, and later writes through it change the shared
-                // object.
+                // The default object itself is placed in the session; the object defaults are
+                // new objects at each read, so the session holds an object of its own.
                 session[key] = retValue;
             }
             return retValue;
