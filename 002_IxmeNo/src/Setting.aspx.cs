@@ -237,6 +237,15 @@ namespace IxmeNo
             catch (Exception ex)
             {
                 logger.Error(ex.Source, ex.StackTrace, ex.Message);
+                // The defaults below are not the stored settings: they are not offered for saving.
+                MessageBox("Please check database.");
+                btn_settings_ok.Enabled = false;
+                btn_settings_apply.Enabled = false;
+            }
+            finally
+            {
+                objComm.Dispose();
+                objConnection.Close();
             }
             
 			tbx_rowsperpage.Text = intRowsPerPage.ToString();
@@ -376,10 +385,6 @@ namespace IxmeNo
                     if (!int.TryParse(tbx_rowsperpage.Text, out intRowsPerPage))
                         intRowsPerPage = 0;
 
-                    // The session is updated before the second update and the commit, so if either
-                    // fails the session already holds the new rows-per-page value.
-                    SessionData<int>.SetIntSessionData(Session, "APPLICATION_ROWS_PER_PAGE", intRowsPerPage);
-
                     // No WHERE clause: every settings row gets the same currency and decimal
                     // places.
                     objComm = new SQLiteCommand("UPDATE settings SET Currency = @val, Decimal = @dec", objConnection, objTrans);
@@ -393,7 +398,9 @@ namespace IxmeNo
 
 
                     objTrans.Commit();
-                    
+
+                    // The session takes the new rows-per-page value once it is saved.
+                    SessionData<int>.SetIntSessionData(Session, "APPLICATION_ROWS_PER_PAGE", intRowsPerPage);
                 }
                 catch (SQLiteException dbEx)
                 {
