@@ -615,8 +615,9 @@ namespace IxmeNo
 
                 myCmd.Parameters.Add("@username", DbType.String).Value = strUsername;
                 SQLiteDataReader myReader = myCmd.ExecuteReader();
-                // Only the first matching row is read. An unknown username or a failure of any
-                // kind leaves the result as an empty string.
+                // Only the first matching row is read. An unknown username leaves the result as an
+                // empty string; a database error returns the session's own value, since it does
+                // not show that the user was deleted or logged in elsewhere.
                 if (myReader.HasRows && myReader.Read())
                 {
                     sSession = myReader.GetValue(0).ToString();
@@ -626,6 +627,7 @@ namespace IxmeNo
             }
             catch (SQLiteException)
             {
+                sSession = SessionData<String>.GetSessionData(Page.Session, "USER_SESSION", SessionData<string>.DEFAULT_USER_SESSION);
             }
             catch (Exception)
             {
@@ -634,6 +636,7 @@ namespace IxmeNo
             {
                 try
                 {
+                    myCmd.Dispose();
                     myConn.Close();
                 }
                 catch (Exception)

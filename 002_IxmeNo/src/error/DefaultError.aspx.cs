@@ -65,6 +65,7 @@ namespace IxmeNo.error
                 //Close DB connection
                 try
                 {
+                    objComm.Dispose();
                     // The finally block closes the connection on the failure path too.
                     if (objConn.State != System.Data.ConnectionState.Closed)
                         objConn.Close();
