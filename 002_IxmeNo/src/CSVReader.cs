@@ -97,7 +97,7 @@ namespace IxmeNo
             DataTable dataTable = new DataTable();
             DataColumn dataColumn;
             DataRow dataRow;
-            StreamReader myReader;
+            StreamReader myReader = null;
             string[] sHeaderData;
 
             List<string> formatedContent = new List<string>();
@@ -161,6 +161,11 @@ namespace IxmeNo
             }
             catch
             {
+            }
+            finally
+            {
+                if (myReader != null)
+                    myReader.Close();
             }
 
             // Any failure, such as a missing file, an empty file or a duplicate header name, is

@@ -73,7 +73,7 @@ namespace IxmeNo
             }
             set
             {
-                if (debuglog_valid != 0 && debuglog_valid != 1)
+                if (value != 0 && value != 1)
                     debuglog_valid = 0;
                 else
                     debuglog_valid = value;

@@ -178,6 +178,7 @@ namespace IxmeNo
 					// The highest-numbered file is deleted first so each lower file can move up
 					// one number without hitting an existing name.
 					fInfo.Delete();
+					fInfo.Refresh();
 				}
 				catch { }
 			}
