@@ -223,8 +223,10 @@ namespace CallAccounting.Tests
                 Row("dgv_holidaytable", 2, "ddl_holiday_startmonth"), "2", Row("dgv_holidaytable", 2, "ddl_holiday_endday"), "1",
                 Row("dgv_holidaytable", 2, "ddl_holiday_endmonth"), "2", C + "btn_holidaytable_apply", "Apply");
             Assert.Contains("alert('The holiday table was successfully saved.')", b.Html);
+            File.WriteAllText(Install.Path("Web/Data/h.csv"), "kept");   // a file of the same name in the data folder
             Assert.Contains("parent.RefreshHolidayTable();", Upload(b, "holidaytable", "h.csv",
                 "Number,Enable,Start_Day,Start_Month,End_Day,End_Month\r\n2,1,25,12,26,12\r\n"));
+            Assert.Equal("kept", File.ReadAllText(Install.Path("Web/Data/h.csv")));
             b.Post("refresh", "1");
             b.Post(C + "btn_holidaytable_ok", "OK");
             Assert.Equal("/module/CallChargeSetting/CallChargeSetting.aspx?id=6", b.Address.PathAndQuery);

@@ -126,7 +126,7 @@ namespace IxmeNo
                 {
                     String APPLICATION_DATA_FOLDER = SessionData<String>.GetSessionData(Page.Session, "APPLICATION_DATA_FOLDER", SessionData<String>.DEFAULT_APPLICATION_DATA_FOLDER);
                     String strFileName = fld_upload.FileName;
-                    String strPath = APPLICATION_DATA_FOLDER + strFileName;
+                    String strPath = APPLICATION_DATA_FOLDER + Guid.NewGuid().ToString() + System.IO.Path.GetExtension(strFileName);
                     fld_upload.SaveAs(strPath);
 
                     CSVReader csvReader = new CSVReader();
@@ -156,6 +156,8 @@ namespace IxmeNo
                                     }
                                     catch (Exception ex)
                                     {
+                                        status = 2;
+                                        return status;
                                     }
                                 }
                             }
@@ -195,7 +197,7 @@ namespace IxmeNo
                 {
                     String APPLICATION_DATA_FOLDER = SessionData<String>.GetSessionData(Page.Session, "APPLICATION_DATA_FOLDER", SessionData<String>.DEFAULT_APPLICATION_DATA_FOLDER);
                     String strFileName = fld_upload.FileName;
-                    String strPath = APPLICATION_DATA_FOLDER + strFileName;
+                    String strPath = APPLICATION_DATA_FOLDER + Guid.NewGuid().ToString() + System.IO.Path.GetExtension(strFileName);
                     fld_upload.SaveAs(strPath);
 
                     CSVReader csvReader = new CSVReader();
@@ -254,6 +256,8 @@ namespace IxmeNo
                                     }
                                     catch (Exception ex)
                                     {
+                                        status = 2;
+                                        return status;
                                     }
 
                                 }
@@ -289,7 +293,7 @@ namespace IxmeNo
                 {
                     String APPLICATION_DATA_FOLDER = SessionData<String>.GetSessionData(Page.Session, "APPLICATION_DATA_FOLDER", SessionData<String>.DEFAULT_APPLICATION_DATA_FOLDER);
                     String strFileName = fld_upload.FileName;
-                    String strPath = APPLICATION_DATA_FOLDER + strFileName;
+                    String strPath = APPLICATION_DATA_FOLDER + Guid.NewGuid().ToString() + System.IO.Path.GetExtension(strFileName);
                     fld_upload.SaveAs(strPath);
 
                     CSVReader csvReader = new CSVReader();
@@ -336,6 +340,8 @@ namespace IxmeNo
                                 }
                                 catch (Exception ex)
                                 {
+                                    status = 2;
+                                    return status;
                                 }
                             }
                         }
