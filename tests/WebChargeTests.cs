@@ -77,6 +77,8 @@ namespace CallAccounting.Tests
         [Fact]
         public void MenuOpensEachSettingAndTheHelpOfTheUsersLanguage()
         {
+            // Time table 2 without its holiday row: fewer rows than table 1.
+            Install.Execute("DELETE FROM Time_Table WHERE PBX_Number = 7 AND Table_Number = 2 AND Day = 7");
             foreach (string page in new[] { "co:CO", "timetable:TimeTable", "holidaytable:HolidayTable", "chargetable:ChargeTable" })
             {
                 var b = Open(7, "lb_callcharge_" + page.Split(':')[0]);

@@ -143,7 +143,7 @@ namespace IxmeNo
             // Substring(2) drops the first two characters of "number:name", which removes exactly
             // the prefix only for a one-digit exchange number.
             string name = ddl_callcharge_pbx.SelectedItem.Text.Substring(2);
-            Response.Redirect("~/module/CallChargeSetting/CO.aspx?id=" + id + "&name=" + name);
+            Response.Redirect("~/module/CallChargeSetting/CO.aspx?id=" + id + "&name=" + HttpUtility.UrlEncode(name));
 
             logger.Debug(DEBUGLOG.GENERAL, "Ln 153", "[CallChargeSetting]lb_callcharge_co_Click: End");
         }
@@ -158,7 +158,7 @@ namespace IxmeNo
             InitTimeTableDataFromDatabase();
             string id = ddl_callcharge_pbx.SelectedValue;
             string name = ddl_callcharge_pbx.SelectedItem.Text.Substring(2);
-            Response.Redirect(TimeTable.Path + "?id=" + id + "&name=" + name);
+            Response.Redirect(TimeTable.Path + "?id=" + id + "&name=" + HttpUtility.UrlEncode(name));
             logger.Debug(DEBUGLOG.GENERAL, "Ln 168", "[CallChargeSetting]lb_callcharge_timetable_Click: End");
         }
 
@@ -168,7 +168,7 @@ namespace IxmeNo
             
             string id = ddl_callcharge_pbx.SelectedValue;
             string name = ddl_callcharge_pbx.SelectedItem.Text.Substring(2);
-            Response.Redirect("~/module/CallChargeSetting/HolidayTable.aspx?id=" + id + "&name=" + name);
+            Response.Redirect("~/module/CallChargeSetting/HolidayTable.aspx?id=" + id + "&name=" + HttpUtility.UrlEncode(name));
 
             logger.Debug(DEBUGLOG.GENERAL, "Ln 181", "[CallChargeSetting]lb_callcharge_holidaytable_Click: End");
         }
@@ -180,7 +180,7 @@ namespace IxmeNo
             
             string id = ddl_callcharge_pbx.SelectedValue;
             string name = ddl_callcharge_pbx.SelectedItem.Text.Substring(2);
-            Response.Redirect("~/module/CallChargeSetting/ChargeTable.aspx?id=" + id + "&name=" + name);
+            Response.Redirect("~/module/CallChargeSetting/ChargeTable.aspx?id=" + id + "&name=" + HttpUtility.UrlEncode(name));
 
             logger.Debug(DEBUGLOG.GENERAL, "Ln 194", "[CallChargeSetting]lb_callcharge_chargetable_Click: End");
         }
@@ -248,9 +248,7 @@ namespace IxmeNo
                     // = 9 is the 08 hour.
                     for (int m = 1; m < 25; m++)
                     {
-                        // The row count is taken from table 0 but rows are read from table j + 1,
-                        // so all four tables must hold the same number of rows.
-                        for (int n = 0; n < ds.Tables[0].Rows.Count; n++)
+                        for (int n = 0; n < ds.Tables[(j + 1).ToString()].Rows.Count; n++)
                         {
                             if (ds.Tables[(j + 1).ToString()].Rows[n]["Day"].ToString() == l.ToString())
                             {
