@@ -173,6 +173,7 @@ namespace CallAccounting.Tests
         {
             var b = Open(5, "lb_callcharge_timetable");
             b.PostBack(C + "lb_timesetting");
+            Aside(b, () => b.Get("module/CallChargeSetting/TimeTable_TimeSetting.aspx?id=5&name=&table=2"));   // table 2 in another window
             // Monday 09 (AM) to economy, Monday 14 (PM) to off-peak.
             b.Post("__EVENTTARGET", C + "lb_timesetting_pm", Row("dgv_timesetting_am", 3, "ddl_timesetting_ope9"), "E");
             b.Post(Row("dgv_timesetting_pm", 3, "ddl_timesetting_ope2"), "O", C + "btn_timesetting_multisetting", "Day Multi Setting");
@@ -196,7 +197,10 @@ namespace CallAccounting.Tests
             {
                 b.Get("popup/ColorPicker.aspx?button=btn_peak_color");
                 string refused = b.Post("tbx_selected_color", "red", "btn_ok", "OK");
+                new Browser().Get("popup/ColorPicker.aspx?button=btn_economy_color");   // another user's popup
                 b.Post("tbx_selected_color", "#123456", "btn_ok", "OK");
+                b.Get("popup/ColorPicker.aspx?button=btn_none");
+                Assert.Contains("alert('An error occurred, and the settings could not be saved.')", b.Post("tbx_selected_color", "#654321", "btn_ok", "OK"));
                 return refused;
             }));
             Aside(b, () => { b.Get("popup/CopyTable.aspx?mode=timetable&table=1"); return b.Post("ddl_table", "2", "btn_ok", "OK"); });

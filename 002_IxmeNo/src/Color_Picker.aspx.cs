@@ -14,11 +14,10 @@ namespace IxmeNo
     public partial class ColorPicker : System.Web.UI.Page
     {
         /// <summary>
-        /// Set from the query string on the first GET and read again in SaveOPEColor on the OK
-        /// postback. Being static, it is shared by every session, so a popup opened by another user
-        /// in between changes which field this save writes.
+        /// Set from the query string on the first GET, and again in SaveOPEColor on the OK
+        /// postback, whose address keeps the popup's query string.
         /// </summary>
-        public static String strBtn = "";
+        public String strBtn = "";
 
         #region Culture
         /// <summary>
@@ -169,12 +168,13 @@ namespace IxmeNo
 
         /// <summary>
         /// Updates the session copy first and then the database. The database write is only
-        /// attempted when the textbox is not empty.
+        /// attempted when the textbox is not empty. Returns false when the database write fails.
         /// </summary>
-        protected void SaveOPEColor()
+        protected bool SaveOPEColor()
         {
             ColorSettings objColorSetting = SessionData<ColorSettings>.GetSessionData(this.Session, "APPLICATION_COLOR_SETTING", SessionData<ColorSettings>.DEFAULT_APPLICATION_COLOR_SETTING);
             String strField = "";
+            strBtn = Request.QueryString.Get("button");
 
             if (tbx_selected_color.Text != "")
             {
@@ -221,15 +221,17 @@ namespace IxmeNo
                     command.ExecuteNonQuery();
                     command.Dispose();
 
-                    // Any exception skips the commit and is swallowed, so a failed save leaves the
-                    // session and the database out of step without telling the user.
+                    // Any exception skips the commit, and the caller tells the user the colour
+                    // was not saved.
                     trans.Commit();
                 }
                 catch (SQLiteException)
                 {
+                    return false;
                 }
                 catch (System.Exception)
                 {
+                    return false;
                 }
                 finally
                 {
@@ -250,6 +252,7 @@ namespace IxmeNo
                     }
                 }
             }
+            return true;
         }
 
         /// <summary>
@@ -291,8 +294,13 @@ namespace IxmeNo
             if (IsColorValid(tbx_selected_color.Text))
             {
                 //Valid color entered.
-                SaveOPEColor();
-                
+                if (!SaveOPEColor())
+                {
+                    String strSaveErrMsg = objMultilingual.GetText("An error occurred, and the settings could not be saved.").Replace("'", @"\'");
+                    Page.ClientScript.RegisterStartupScript(typeof(ColorPicker), "savecolor", "alert('" + strSaveErrMsg + "');", true);
+                    return;
+                }
+
                 // Resubmits the opener's form so it re-renders with the new colour, then closes
                 // the popup.
                 String strScript = "parent.document.aspnetForm.submit();";

@@ -19,11 +19,10 @@ namespace IxmeNo
 
         public static string Path = "~/module/CallChargeSetting/TimeTable_TimeSetting.aspx";
         /// <summary>
-        /// This field is static, so every request in the application shares one value. The save,
-        /// cancel, copy and bulk-edit handlers parse it again from the query string before using
-        /// it.
+        /// A plain field, reset on each request. The AM/PM, save, cancel, copy and bulk-edit
+        /// handlers parse it again from the query string before using it.
         /// </summary>
-        public static int iTable = 1;
+        public int iTable = 1;
         public int iPbx;
         public String strPbxName = "";
 
@@ -301,6 +300,7 @@ namespace IxmeNo
             lb_timesetting_am.Enabled = true;
             dgv_timesetting_pm.Visible = true;
             dgv_timesetting_am.Visible = false;
+            iTable = int.Parse(Request.QueryString.Get("table"));
 
             string ddlTimesetting_Id = "";
             DataSet timeSettingDataSet = SessionData<DataSet>.GetSessionData(Session, "TIME_SETTING_DATASET",
@@ -330,6 +330,7 @@ namespace IxmeNo
             lb_timesetting_pm.Enabled = true;
             dgv_timesetting_am.Visible = true;
             dgv_timesetting_pm.Visible = false;
+            iTable = int.Parse(Request.QueryString.Get("table"));
 
             string ddlTimesetting_Id = "";
             DataSet timeSettingDataSet = SessionData<DataSet>.GetSessionData(Session, "TIME_SETTING_DATASET",
