@@ -122,6 +122,10 @@ namespace CallAccounting.Tests
             b.Post("__EVENTTARGET", C + "ddl_chargetable_ope", "__EVENTARGUMENT", "args", C + "ddl_chargetable_ope", "P");
             for (int i = 0; i < 4; i++) b.PostBack(C + "dgv_chargetable$ctl01$GridView_Next");
             Assert.Contains("<td>99</td>", b.Html);
+            // A charge too large for an int is refused, in either charge column.
+            Assert.Contains("alert('Number of digits error.')", b.Post(Row("dgv_chargetable", 22, "txt_flatcharge"), "12345678901", C + "btn_chargetable_top_apply", "Apply"));
+            Assert.Contains("alert('Number of digits error.')", b.Post(Row("dgv_chargetable", 22, "txt_flatcharge"), "1",
+                Row("dgv_chargetable", 22, "txt_unitcharge"), "12345678901", C + "btn_chargetable_top_apply", "Apply"));
             b.Post(Row("dgv_chargetable", 22, "txt_flatcharge"), "1.5", Row("dgv_chargetable", 22, "txt_unitcharge"), "0.5",
                 Row("dgv_chargetable", 22, "txt_unitcharge_duration"), "30", C + "btn_chargetable_top_apply", "Apply");
             Assert.Contains("alert('Charge table was successfully saved.')", b.Html);

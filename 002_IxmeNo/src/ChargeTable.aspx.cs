@@ -568,7 +568,8 @@ namespace IxmeNo
                             else
                             {
                                 // Splits on the culture decimal separator; a value with more than
-                                // one separator is invalid.
+                                // one separator is invalid, and one with none is a whole number
+                                // too large for an int.
                                 strSplit = dr["flat_charge"].ToString().Split(strDecimalSeperate.ToCharArray());
                                 if (strSplit.Length > 2)
                                 {
@@ -576,7 +577,7 @@ namespace IxmeNo
                                 }
 
                                 // we allow "1234567." also.
-                                if (strSplit[1].Length > 6)
+                                if (strSplit.Length < 2 || strSplit[1].Length > 6)
                                 {
                                     return 2;
                                 }
@@ -626,7 +627,7 @@ namespace IxmeNo
                                 }
 
                                 // we allow "1234567." also.
-                                if (strSplit[1].Length > 6)
+                                if (strSplit.Length < 2 || strSplit[1].Length > 6)
                                 {
                                     return 2;
                                 }
@@ -877,7 +878,7 @@ namespace IxmeNo
             SetChargeTableToSession();
 
             //Go to leading number
-            Response.Redirect("~/module/CallChargeSetting/ChargeTable_LeadingDigits.aspx?id=" + iPbx.ToString() + "&name=" + strPbxName);
+            Response.Redirect("~/module/CallChargeSetting/ChargeTable_LeadingDigits.aspx?id=" + iPbx.ToString() + "&name=" + HttpUtility.UrlEncode(strPbxName));
         }
 
         /// <summary>
@@ -1102,9 +1103,7 @@ namespace IxmeNo
             dcExport.ColumnName = "Leading_Number";
             dtExport.Columns.Add(dcExport);
 
-            // With && this only returns early when both conditions hold; when the dataset has no
-            // tables, ds.Tables[0] throws.
-            if ((ds.Tables.Count <= 0) && (ds.Tables[0].Rows.Count <= 0))
+            if ((ds.Tables.Count <= 0) || (ds.Tables[0].Rows.Count <= 0))
             {
                 dsExport.Dispose();
                 return "";
