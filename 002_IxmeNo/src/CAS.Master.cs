@@ -396,17 +396,15 @@ namespace IxmeNo
 
             lblLink.ID = type.Name.ToString();
             lblLink.Text = text;
-            // The name is added to the query string without URL encoding, so a PBX name containing
-            // & or = changes the parameters that the target page receives.
             lblLink.PostBackUrl = link + "?id=" + pbx.ToString() + 
-                "&name=" + name + "&table=" + table.ToString();
+                "&name=" + HttpUtility.UrlEncode(name) + "&table=" + table.ToString();
             // An incoming "flag" parameter, whatever its value, is passed on as flag=true so that
             // the linked page keeps the same mode.
             if (Request.QueryString.Get("flag") != null) 
             {
                 lblLink.PostBackUrl = link
                 + "?id=" + pbx.ToString()
-                + "&name=" + name
+                + "&name=" + HttpUtility.UrlEncode(name)
                 + "&table=" + table.ToString()
                 + "&flag=true";
             }
@@ -428,7 +426,7 @@ namespace IxmeNo
             lblLink.ID = type.Name.ToString();
             lblLink.Text = text;
             lblLink.PostBackUrl = link + "?id=" + pbx.ToString()
-                + "&name=" + name
+                + "&name=" + HttpUtility.UrlEncode(name)
                 + "&table=" + table.ToString()
                 + "&ope=" + ope;
             LinkPanel.Controls.Add(lblLink);

@@ -17,7 +17,7 @@ namespace IxmeNo
         public const string Path = "~/module/CallChargeSetting/ChargeTable_LeadingDigits.aspx";
         public string strPbxName = "";
         public int iPbx;
-        private object databaseLock = new object();
+        private static object databaseLock = new object();
 
         protected override void OnPreLoad(EventArgs e)
         {
@@ -193,6 +193,8 @@ namespace IxmeNo
                 SQLiteDataAdapter dataadapter = new SQLiteDataAdapter(cmd);
                 dataadapter.Fill(tempDataSet);
                 cmd.Dispose();
+                dataadapter.Dispose();
+                conn.Dispose();
             }
             catch (Exception ex)
             {
@@ -406,7 +408,7 @@ namespace IxmeNo
                 logger.Debug(DEBUGLOG.CHARGETABLE,"Ln 411","[LeadingDigits]No error, redirect");
                 logger.Debug(DEBUGLOG.CHARGETABLE,"Ln 412","[LeadingDigits]btn_leadingdigit_ok_Click: End");
                 Response.Redirect("~/module/CallChargeSetting/ChargeTable.aspx?id=" + iPbx.ToString() +
-                    "&name=" + strPbxName + "&leading=true");
+                    "&name=" + HttpUtility.UrlEncode(strPbxName) + "&leading=true");
             }
             else
             {
@@ -428,7 +430,7 @@ namespace IxmeNo
                 logger.Debug(DEBUGLOG.CHARGETABLE, "Ln 59", "[LeadingDigits]PBX id query string incorrect");
             }
             Response.Redirect("~/module/CallChargeSetting/ChargeTable.aspx?id=" + iPbx.ToString() +
-                   "&name=" + strPbxName + "&leading=true");
+                   "&name=" + HttpUtility.UrlEncode(strPbxName) + "&leading=true");
         }
 
         protected void btn_leadingdigit_apply_Click(object sender, EventArgs e)

@@ -20,7 +20,7 @@ namespace IxmeNo {
         /// </summary>
         public static String Path = "~/module/CallChargeSetting/TimeTable.aspx";
 
-        private Object databaseLock = new Object();
+        private static Object databaseLock = new Object();
         public string strPbxName = "";
         public int iPbx;
         public int iTable = 1;
@@ -295,11 +295,9 @@ namespace IxmeNo {
             logger.Debug(DEBUGLOG.TIMETABLE, "Ln 217", "lb_timesetting_Click: End");
             logger.Debug(DEBUGLOG.TIMETABLE, "Ln 218", "Redirect to time setting page");
             
-            // The name goes into the URL without encoding, so characters such as & or # in it
-            // change the query string.
             string strRedirectUrl = TimeTable_TimeSetting.Path +
                                     "?id=" + strPbx +
-                                   "&name=" + strName +
+                                   "&name=" + HttpUtility.UrlEncode(strName) +
                                   "&table=" + strTable;
 
             // Passes on the unsaved-data state so the time setting page can bring it back.
@@ -486,8 +484,7 @@ namespace IxmeNo {
             logger.Debug(DEBUGLOG.TIMETABLE, "Ln 369", "SaveTimetable: Start");
             int status = 0;
 
-            // The lock object is an instance field and each request builds its own page, so this
-            // lock does not serialize saves across requests.
+            // The lock object is static, so saves of all requests run one at a time.
             lock (databaseLock)
             {
                 string strConn = SessionData<String>.GetSessionData(Page.Session, "APPLICATION_CONNECTION_STRING", SessionData<String>.DEFAULT_APPLICATION_CONNECTION_STRING);

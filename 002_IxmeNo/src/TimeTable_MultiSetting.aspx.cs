@@ -136,7 +136,7 @@ namespace IxmeNo
                         {
                             e.Row.Cells[i].Text = "AM:12";
                         }
-                        else if (i < 12)
+                        else if (number < 12)
                         {
                             e.Row.Cells[i].Text = number.ToString();
                         }
@@ -184,7 +184,7 @@ namespace IxmeNo
                 // The redirect adds timesettingflag so the time setting page knows the session
                 // data now differs from the stored table.
                 string url = TimeTable_TimeSetting.Path + "?id=" + (iPbx) + "&name=" +
-                    strSelectedPbxName + "&table=" + iTable + "&timesettingflag=true";
+                    HttpUtility.UrlEncode(strSelectedPbxName) + "&table=" + iTable + "&timesettingflag=true";
 
                 if (Request.QueryString.Get("flag") != null)
                 {
@@ -214,7 +214,7 @@ namespace IxmeNo
                 logger.Debug(DEBUGLOG.TIMETABLE, "Ln 58", "Incorrect query string");
             }
 
-            string url = TimeTable_TimeSetting.Path + "?id=" + (iPbx) + "&name=" + strSelectedPbxName + "&table=" + iTable;
+            string url = TimeTable_TimeSetting.Path + "?id=" + (iPbx) + "&name=" + HttpUtility.UrlEncode(strSelectedPbxName) + "&table=" + iTable;
             // The time setting page is told about unsaved changes only if a change was made here
             // or was already flagged on arrival.
             if (localSaveFlag.Value.Equals("1") || timesettingSaveFlag.Value.Equals("1"))
