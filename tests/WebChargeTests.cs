@@ -77,6 +77,8 @@ namespace CallAccounting.Tests
         [Fact]
         public void MenuOpensEachSettingAndTheHelpOfTheUsersLanguage()
         {
+            // Time table 2 without its holiday row: fewer rows than table 1.
+            Install.Execute("DELETE FROM Time_Table WHERE PBX_Number = 7 AND Table_Number = 2 AND Day = 7");
             foreach (string page in new[] { "co:CO", "timetable:TimeTable", "holidaytable:HolidayTable", "chargetable:ChargeTable" })
             {
                 var b = Open(7, "lb_callcharge_" + page.Split(':')[0]);
@@ -120,6 +122,10 @@ namespace CallAccounting.Tests
             b.Post("__EVENTTARGET", C + "ddl_chargetable_ope", "__EVENTARGUMENT", "args", C + "ddl_chargetable_ope", "P");
             for (int i = 0; i < 4; i++) b.PostBack(C + "dgv_chargetable$ctl01$GridView_Next");
             Assert.Contains("<td>99</td>", b.Html);
+            // A charge too large for an int is refused, in either charge column.
+            Assert.Contains("alert('Number of digits error.')", b.Post(Row("dgv_chargetable", 22, "txt_flatcharge"), "12345678901", C + "btn_chargetable_top_apply", "Apply"));
+            Assert.Contains("alert('Number of digits error.')", b.Post(Row("dgv_chargetable", 22, "txt_flatcharge"), "1",
+                Row("dgv_chargetable", 22, "txt_unitcharge"), "12345678901", C + "btn_chargetable_top_apply", "Apply"));
             b.Post(Row("dgv_chargetable", 22, "txt_flatcharge"), "1.5", Row("dgv_chargetable", 22, "txt_unitcharge"), "0.5",
                 Row("dgv_chargetable", 22, "txt_unitcharge_duration"), "30", C + "btn_chargetable_top_apply", "Apply");
             Assert.Contains("alert('Charge table was successfully saved.')", b.Html);
@@ -171,6 +177,7 @@ namespace CallAccounting.Tests
         {
             var b = Open(5, "lb_callcharge_timetable");
             b.PostBack(C + "lb_timesetting");
+            Aside(b, () => b.Get("module/CallChargeSetting/TimeTable_TimeSetting.aspx?id=5&name=&table=2"));   // table 2 in another window
             // Monday 09 (AM) to economy, Monday 14 (PM) to off-peak.
             b.Post("__EVENTTARGET", C + "lb_timesetting_pm", Row("dgv_timesetting_am", 3, "ddl_timesetting_ope9"), "E");
             b.Post(Row("dgv_timesetting_pm", 3, "ddl_timesetting_ope2"), "O", C + "btn_timesetting_multisetting", "Day Multi Setting");
@@ -194,7 +201,10 @@ namespace CallAccounting.Tests
             {
                 b.Get("popup/ColorPicker.aspx?button=btn_peak_color");
                 string refused = b.Post("tbx_selected_color", "red", "btn_ok", "OK");
+                new Browser().Get("popup/ColorPicker.aspx?button=btn_economy_color");   // another user's popup
                 b.Post("tbx_selected_color", "#123456", "btn_ok", "OK");
+                b.Get("popup/ColorPicker.aspx?button=btn_none");
+                Assert.Contains("alert('An error occurred, and the settings could not be saved.')", b.Post("tbx_selected_color", "#654321", "btn_ok", "OK"));
                 return refused;
             }));
             Aside(b, () => { b.Get("popup/CopyTable.aspx?mode=timetable&table=1"); return b.Post("ddl_table", "2", "btn_ok", "OK"); });
@@ -223,8 +233,10 @@ namespace CallAccounting.Tests
                 Row("dgv_holidaytable", 2, "ddl_holiday_startmonth"), "2", Row("dgv_holidaytable", 2, "ddl_holiday_endday"), "1",
                 Row("dgv_holidaytable", 2, "ddl_holiday_endmonth"), "2", C + "btn_holidaytable_apply", "Apply");
             Assert.Contains("alert('The holiday table was successfully saved.')", b.Html);
+            File.WriteAllText(Install.Path("Web/Data/h.csv"), "kept");   // a file of the same name in the data folder
             Assert.Contains("parent.RefreshHolidayTable();", Upload(b, "holidaytable", "h.csv",
                 "Number,Enable,Start_Day,Start_Month,End_Day,End_Month\r\n2,1,25,12,26,12\r\n"));
+            Assert.Equal("kept", File.ReadAllText(Install.Path("Web/Data/h.csv")));
             b.Post("refresh", "1");
             b.Post(C + "btn_holidaytable_ok", "OK");
             Assert.Equal("/module/CallChargeSetting/CallChargeSetting.aspx?id=6", b.Address.PathAndQuery);
