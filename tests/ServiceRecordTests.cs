@@ -145,6 +145,16 @@ namespace CallAccounting.Tests
         }
 
         [Theory]
+        [InlineData("DELETE FROM Time_Table WHERE PBX_Number = 1 AND Table_Number = 1 AND Time = 14")]
+        [InlineData("DELETE FROM Charge_Table WHERE PBX_Number = 1 AND Table_Number = 1 AND OPE = 'P' AND Location_Number = 99")]
+        public void CallWithNoTimeOrRateRowIsNotCharged(string delete)
+        {
+            ChargeOnCo01("P", 99, "", 1.0, 60, 0.5, 30);
+            Install.Execute(delete);
+            Assert.Equal(0.0, Process(Line("02/01/24", "14:05", "101", "01", "912345678")).Call_Charges);
+        }
+
+        [Theory]
         [InlineData("00:00'59", 1.0)]
         [InlineData("00:01'00", 1.5)]
         [InlineData("00:01'29", 1.5)]

@@ -74,8 +74,8 @@ namespace CallAccountingSystem
                 dtb = ds.Tables["CO_Table"];
 
                 // Only the first matching CO row is used, so if there are duplicates, the earlier
-                // row decides the table number.
-                if (dtb.Rows.Count != 0)
+                // row decides the table number. A failed read leaves no table.
+                if (dtb != null && dtb.Rows.Count != 0)
                 {
                     dr = dtb.Rows[0];
                     tableNumber = Convert.ToInt32(dr["Table_Number"]);
@@ -113,6 +113,13 @@ namespace CallAccountingSystem
                     }
                     dtb = ds.Tables["Time_Table"];
 
+                    // With no Time_Table row the call is not charged, as with no CO row.
+                    if (dtb.Rows.Count == 0)
+                    {
+                        finalCallCharge = 0;
+                        return;
+                    }
+
                     //to get operator from time table
                     dr = dtb.Rows[0];
                     OPE = dr["OPE"].ToString();
@@ -140,6 +147,12 @@ namespace CallAccountingSystem
                             objLog.Error(ex.Source, ex.StackTrace, ex.Message);
                         }
                         dtb = ds.Tables["Charge_Table"];
+                        // With no rate row for this OPE the call is not charged, as with no CO row.
+                        if (dtb.Rows.Count == 0)
+                        {
+                            finalCallCharge = 0;
+                            return;
+                        }
                         dr = dtb.Rows[0];
 
 
@@ -166,6 +179,12 @@ namespace CallAccountingSystem
                             objLog.Error(ex.Source, ex.StackTrace, ex.Message);
                         }
                         dtb = ds.Tables["Charge_Table"];
+                        // With no rate row for this OPE the call is not charged, as with no CO row.
+                        if (dtb.Rows.Count == 0)
+                        {
+                            finalCallCharge = 0;
+                            return;
+                        }
                         dr = dtb.Rows[0];
 
                         flatCharge = Convert.ToDouble(dr["Flat_Charge"]);
@@ -178,7 +197,7 @@ namespace CallAccountingSystem
                     CallChargeCalculation ccc = new CallChargeCalculation(flatCharge, flatDuration, unitCharge, unitDuration, strDuration);
                     finalCallCharge = ccc.CallCharge;
                 }
-                else if (dtb.Rows.Count == 0)
+                else if (dtb == null || dtb.Rows.Count == 0)
                 {
                     finalCallCharge = 0;
                 }
