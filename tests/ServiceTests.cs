@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using service::CallAccountingSystem;
 using Xunit;
 
@@ -33,6 +34,27 @@ namespace CallAccounting.Tests
                 client.Connect("127.0.0.1", 48888);
                 Assert.True(client.Connected);
             }
+        }
+
+        [Fact]
+        public void ListenerThatCannotListenEndsItsThread()
+        {
+            Assert.NotNull(CallAccountingSystemWinService.objListener);
+            var second = new ServerListener();
+            var thread = (Thread)typeof(ServerListener).GetField("listenThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(second);
+            Assert.True(ServiceSessionTests.Until(() => !thread.IsAlive, 5));
+        }
+
+        [Fact]
+        public void ErrorLogWithoutSettingsFileKeepsEarlierEntries()
+        {
+            var log = new service::Log(Install.Path("missing.ini"));
+            string first = Guid.NewGuid().ToString(), second = Guid.NewGuid().ToString();
+            log.Error("test", "", first);
+            log.Error("test", "", second);
+            string text = File.ReadAllText(Install.Path("Log/Error/WebServer/errorlog.txt"));
+            Assert.Contains(first, text);
+            Assert.Contains(second, text);
         }
 
         [Fact]

@@ -5,13 +5,13 @@ using System.IO;
 public class Log
 {
     /// <summary>
-    /// All five limits stay 0 when the settings file is missing, so debug logging is off and every
-    /// write rotates the file first.
+    /// When the settings file is missing, the limits keep these defaults: 10 MB per file and 5
+    /// files in all, with debug logging off.
     /// </summary>
-    private int iErrorLogCapacity;
-    private int iErrorLogFilecount;
-    private int iDebugLogCapacity;
-    private int iDebugLogFilecount;
+    private int iErrorLogCapacity = 10;
+    private int iErrorLogFilecount = 5;
+    private int iDebugLogCapacity = 10;
+    private int iDebugLogFilecount = 5;
     private int iDebugLogValid;
 
     // Log File Name Setting

@@ -70,9 +70,8 @@ namespace CallAccountingSystem
         /// </summary>
         private void ListenForClients()
         {
-            // Runs for the life of the process. If Start fails, the error is logged and the accept
-            // loop still runs, so AcceptTcpClient will then throw InvalidOperationException on
-            // every pass.
+            // Runs for the life of the process. If Start fails, for example because the port is in
+            // use, the error is logged and the thread ends, as there is nothing to accept.
             objLog.Debug("Server Listener", "ListenForClients", "62", "Start listening to server.");
             try
             {
@@ -81,14 +80,17 @@ namespace CallAccountingSystem
             catch (SocketException se)
             {
                 objLog.Error(se.Source, se.StackTrace, se.Message);
+                return;
             }
             catch (ArgumentOutOfRangeException oue)
             {
                 objLog.Error(oue.Source, oue.StackTrace, oue.Message);
+                return;
             }
             catch (InvalidOperationException ioe)
             {
                 objLog.Error(ioe.Source, ioe.StackTrace, ioe.Message);
+                return;
             }
             // Each failure to accept is logged and the loop continues, so one bad connection never
             // stops the listener.
@@ -142,9 +144,9 @@ namespace CallAccountingSystem
         private void HandleClientComm(object client)
         {
             // Overwrites the shared field, so after a second connection, replies go to the newest
-            // client.
+            // client. This handler itself works only on its own client.
             tcpClient = (TcpClient)client;
-            NetworkStream clientStream = tcpClient.GetStream();
+            NetworkStream clientStream = ((TcpClient)client).GetStream();
 
             // One Read returns at most 1024 bytes. A request split across reads, or several
             // requests packed into one read, is handled chunk by chunk.
@@ -180,10 +182,11 @@ namespace CallAccountingSystem
 
             try
             {
-                // Closing also closes the stream from GetStream. The field is cleared so
-                // SendMessageToClient stops writing to it.
-                tcpClient.Close();
-                tcpClient = null;
+                // Closing also closes the stream from GetStream. The field is cleared, if it still
+                // holds this client, so SendMessageToClient stops writing to it.
+                ((TcpClient)client).Close();
+                if (tcpClient == client)
+                    tcpClient = null;
                 GC.Collect(GC.MaxGeneration);
                 GC.WaitForPendingFinalizers();
             }
