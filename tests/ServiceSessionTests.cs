@@ -147,8 +147,11 @@ namespace CallAccounting.Tests
         [Fact]
         public void AlertsTheClientOfEmergencyAndWakeUpCalls()
         {
+            var earlier = new GuiClient();
             using (var client = new GuiClient())
             {
+                earlier.Dispose();
+                Thread.Sleep(300);
                 WinService.ProcessRequest(98);
                 Assert.True(client.Receives("Emergency^101^Tanaka Ken^02/01/24^14:05\r\n"));
                 Assert.True(client.Receives("WakeUp^104^Room 104^02/02/24^06:30\r\n"));
@@ -233,7 +236,38 @@ namespace CallAccounting.Tests
                 Install.Execute("UPDATE PBX SET name = 'CallServer', Port_RS = 3, Parity = 2, Stop_Bit = 2 WHERE PBX_Number = 0");
                 client.Send("0");
                 Assert.True(client.Receives("Disconnect^0\r\n"));
+
+                Install.Execute("UPDATE PBX SET Parity = 1 WHERE PBX_Number = 0");
+                client.Send("0");
+                Assert.True(Until(() => !WinService.startConnectingRS.IsAlive));
+                Assert.Equal(1, WinService.connectRs232[0].ParityBit);
             }
+        }
+
+        [Fact]
+        public void LeavesAPbxAboveTheLanLimitUnconnected()
+        {
+            WinService.MAX_LAN_CONNECT = 2;
+            WinService.connectLan = new ConnectLAN[2];
+            Install.Execute("UPDATE PBX SET name = 'PBX3', ip = '127.0.0.1', Port_LAN = @p0, Password = 'PCCSMDR' WHERE PBX_Number = 3", pbx.Port.ToString());
+
+            WinService.ProcessRequest(98);
+
+            Assert.True(Until(() => pbx.Sessions == 1 && Valid() == "1" && !WinService.startConnectingLANs.IsAlive));
+            Assert.Equal("0", Install.Scalar("SELECT valid FROM PBX WHERE PBX_Number = 3").ToString());
+        }
+
+        [Fact]
+        public void WaitsBetweenUnlimitedRetriesOnAPortOutOfRange()
+        {
+            WinService.MAX_TIMES_RECONNECT_LAN = 0;
+            Install.Execute("UPDATE PBX SET Port_LAN = '70000' WHERE PBX_Number = 1");
+
+            WinService.ProcessRequest(1);
+
+            Assert.True(Until(() => WinService.connectLan[0] != null && WinService.connectLan[0].ConnectThread != null));
+            Thread connect = WinService.connectLan[0].ConnectThread;
+            Assert.True(Enumerable.Range(0, 10).Count(i => { Thread.Sleep(100); return connect.ThreadState == ThreadState.WaitSleepJoin; }) >= 5);
         }
 
         [Fact]

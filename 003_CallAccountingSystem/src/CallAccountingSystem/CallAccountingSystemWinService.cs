@@ -698,10 +698,14 @@ namespace CallAccountingSystem
                     }
 
                     // PBX_Number 0 is mapped to slot 0, the same slot as PBX_Number 1. A number
-                    // above the array length makes the indexing below throw.
+                    // above the array length (the LAN connection limit) has no slot and is skipped.
                     if (pbxIndex < 0)
                     {
                         pbxIndex = 0;
+                    }
+                    else if (pbxIndex >= connectLan.Length)
+                    {
+                        continue;
                     }
 
                     // A new slot is filled from the list entry. An existing slot is reconfigured
@@ -850,9 +854,10 @@ namespace CallAccountingSystem
                 Clear_LANConnections(ALL_CONNECT);
             }
 
-            // When this field refers to the current thread, Abort ends this method with a
-            // ThreadAbortException, so the lines after it in the try are not reached.
-            if (startConnectingLANs != null)
+            // Only while this field still refers to the current thread: Abort then ends this
+            // method with a ThreadAbortException, so the lines after it in the try are not
+            // reached. A later request's thread that has replaced it is left running.
+            if (startConnectingLANs == Thread.CurrentThread)
             {
                 try
                 {
@@ -905,10 +910,14 @@ namespace CallAccountingSystem
 						pbxIndex =  Int32.Parse(listRS232Info[loop].idx) - 1;
 
                     // PBX_Number 0, used by the single-PBX id 0, lands in slot 0. That is also the
-                    // slot for PBX_Number 1.
+                    // slot for PBX_Number 1. A number above the RS232-C connection limit has no slot.
                     if ( pbxIndex < 0 )
                     {
                         pbxIndex = 0;
+                    }
+                    else if (pbxIndex >= connectRs232.Length)
+                    {
+                        continue;
                     }
 
                     if (connectRs232[pbxIndex] == null)
@@ -1046,7 +1055,7 @@ namespace CallAccountingSystem
 				Clear_RSConnections(ALL_CONNECT);
 			}
 
-            if (startConnectingRS != null)
+            if (startConnectingRS == Thread.CurrentThread)
             {
                 try
                 {
@@ -1194,8 +1203,11 @@ namespace CallAccountingSystem
 
                                 StopBit stopBit = (StopBit)Convert.ToInt32(objDataSet.Tables["PBX"].Rows[loop]["Stop_Bit"].ToString());
                                 // For example, a stored 2 gives "_2Bits", which becomes 2, and a
-                                // stored 0 gives 1.
+                                // stored 0 gives 1. A stored 1 (1.5 stop bits) gives "_5Bits",
+                                // whose SerialPort value is StopBits.OnePointFive.
                                 rs232Info.stopBits = Convert.ToInt32(stopBit.ToString().Substring(1, 1));
+                                if (stopBit == StopBit._5Bits)
+                                    rs232Info.stopBits = (int)System.IO.Ports.StopBits.OnePointFive;
 
 								listRS232Info.Add(rs232Info);
 
@@ -1604,8 +1616,8 @@ namespace CallAccountingSystem
 		}
 
 		/// <summary>
-		/// Same as the LAN version, except only port name, baud rate and name are compared. Parity,
-		/// data bits and stop bits are still copied when any of those three differ.
+		/// Same as the LAN version, comparing port name, baud rate, parity, data bits, stop bits
+		/// and name.
 		/// </summary>
 		public static void IsConnectionChanged(ref ConnectRS232C connectRS)
 		{
@@ -1622,7 +1634,8 @@ namespace CallAccountingSystem
 					string pbxComPortName = connectRS.SerialPortName;
 					int pbxBaudRate = connectRS.BaudRate;
 					int pbxDataBit = connectRS.DataBit;
-
+					int pbxParityBit = connectRS.ParityBit;
+					int pbxStopBit = connectRS.StopBit;
 
 					for (int loop = 0; loop < listRS232Info.Count; loop++)
 					{
@@ -1630,6 +1643,9 @@ namespace CallAccountingSystem
 						{
 							if (listRS232Info[loop].comPortName.CompareTo(pbxComPortName) != 0 ||
 								listRS232Info[loop].baudRate.CompareTo(pbxBaudRate) != 0 ||
+								listRS232Info[loop].parity.CompareTo(pbxParityBit) != 0 ||
+								listRS232Info[loop].dataBits.CompareTo(pbxDataBit) != 0 ||
+								listRS232Info[loop].stopBits.CompareTo(pbxStopBit) != 0 ||
 								listRS232Info[loop].PBXName.CompareTo(pbxName) != 0)
 							{
 								// @LogData: log info into ca_caw.log

@@ -249,8 +249,9 @@ namespace CallAccountingSystem
                         {
                             Disconnect();
                         }
-                        // The pause happens only on socket failures. The other exceptions below
-                        // are logged and the loop goes straight on to the next attempt.
+                        // The pause happens on socket failures and on a port outside the valid
+                        // range. The other exceptions below are logged and the loop goes straight
+                        // on to the next attempt.
                         System.Threading.Thread.Sleep(CallAccountingSystemWinService.MAX_INTERVAL_RECONNECT_LAN);
 
                         objLog.Debug("Web Server Window service", "Connect", "1005", "Unlimited - re-connecting to PBX " + Index + " via LAN, attempt number is unlimited");
@@ -258,6 +259,9 @@ namespace CallAccountingSystem
                     catch (ArgumentOutOfRangeException e2)
                     {
                         objLog.Error(e2.Source, e2.StackTrace, e2.Message);
+                        // The socket made for this attempt is closed before the next one.
+                        Disconnect();
+                        System.Threading.Thread.Sleep(CallAccountingSystemWinService.MAX_INTERVAL_RECONNECT_LAN);
                     }
                     catch (InvalidOperationException e3)
                     {
@@ -364,6 +368,8 @@ namespace CallAccountingSystem
                     catch (ArgumentOutOfRangeException e2)
                     {
                         objLog.Error(e2.Source, e2.StackTrace, e2.Message);
+                        Disconnect();
+                        System.Threading.Thread.Sleep(CallAccountingSystemWinService.MAX_INTERVAL_RECONNECT_LAN);
                     }
                     catch (InvalidOperationException e3)
                     {

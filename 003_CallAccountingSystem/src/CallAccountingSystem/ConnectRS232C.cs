@@ -188,6 +188,13 @@ namespace CallAccountingSystem
                     catch (ArgumentException argex)
                     {
                         objLog.Error(argex.Source, argex.StackTrace, argex.Message);
+                        Thread.Sleep(CallAccountingSystemWinService.MAX_INTERVAL_RECONNECT_RS232C);
+                    }
+                    catch (UnauthorizedAccessException unauthEx)
+                    {
+                        // The port is held by another program: it is tried again after the wait.
+                        objLog.Error(unauthEx.Source, unauthEx.StackTrace, unauthEx.Message);
+                        Thread.Sleep(CallAccountingSystemWinService.MAX_INTERVAL_RECONNECT_RS232C);
                     }
                 }
             }
@@ -252,7 +259,15 @@ namespace CallAccountingSystem
                     }
                     catch (UnauthorizedAccessException unauthEx)
                     {
+                        // A port held by another program counts as a failed attempt, as above.
                         objLog.Error(unauthEx.Source, unauthEx.StackTrace, unauthEx.Message);
+                        if (i == CallAccountingSystemWinService.MAX_TIMES_RECONNECT_RS232C)
+                        {
+                            CallAccountingSystemWinService.objListener.SendMessageToClient(ConstantValue.disconnectStatus + "^"
+                                + Index + ConstantValue.delimiter);
+                            permitReconnect = false;
+                        }
+                        Thread.Sleep(CallAccountingSystemWinService.MAX_INTERVAL_RECONNECT_RS232C);
                     }
                 }
             }
@@ -345,7 +360,10 @@ namespace CallAccountingSystem
             // DataReceived events queue behind it.
             Thread.Sleep(1000);
 
-            if (RsPort == null)
+            // A pin event on another thread may set RsPort to null at any time, so this handler
+            // keeps its own reference; a port closed meanwhile throws InvalidOperationException.
+            SerialPort port = RsPort;
+            if (port == null)
             {
                 return;
             }
@@ -354,7 +372,7 @@ namespace CallAccountingSystem
             {
                 // The same pin check runs here because a pulled cable can raise DataReceived as
                 // well as PinChanged.
-                if ((RsPort.CtsHolding == false) && (RsPort.DsrHolding == false))
+                if ((port.CtsHolding == false) && (port.DsrHolding == false))
                 {
                     Disconnect();
                     if (ConnectedStatus == false && ReconnectNow == false)
@@ -387,7 +405,7 @@ namespace CallAccountingSystem
             string srxMessage = "";
             try
             {
-                srxMessage = RsPort.ReadLine();
+                srxMessage = port.ReadLine();
             }
             catch (System.IO.IOException ioex)
             {
@@ -670,6 +688,10 @@ namespace CallAccountingSystem
             {
                 Disconnect();
                 objLog.Debug(ConstantValue.serviceName, "817", "WaitForData", "RS232-C port is closed.");
+                if (ConnectedStatus == false && ReconnectNow == false)
+                {
+                    CallAccountingSystemWinService.ProcessRequest(0);
+                }
             }
 
 
