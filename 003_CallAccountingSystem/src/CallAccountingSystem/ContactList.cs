@@ -296,6 +296,7 @@ namespace CallAccountingSystem
                     catch (SQLiteException sql)
                     {
                         objLog.Error(sql.Source, sql.StackTrace, sql.Message);
+                        return contactName;
                     }
 
                     SQLiteDataReader objSQlite;
@@ -338,7 +339,9 @@ namespace CallAccountingSystem
                             }
                             catch (SQLiteException sql)
                             {
+                                // objSQlite is still the closed reader of the query before.
                                 objLog.Error(sql.Source, sql.StackTrace, sql.Message);
+                                return contactName;
                             }
 
                             if (objSQlite.HasRows == true)
@@ -362,6 +365,7 @@ namespace CallAccountingSystem
                                 catch (SQLiteException sql)
                                 {
                                     objLog.Error(sql.Source, sql.StackTrace, sql.Message);
+                                    return contactName;
                                 }
 
                                 if (objSQlite.HasRows == true)

@@ -122,6 +122,7 @@ namespace CallAccountingSystem
                 catch (SQLiteException e)
                 {
                     objLog.Error(e.Source, e.StackTrace, e.Message);
+                    return false;
                 }
 
                 // Rows are filtered by exchange and by enable = 1, so disabled ranges never count.
@@ -141,7 +142,8 @@ namespace CallAccountingSystem
                 
                 int startDay, startMonth,endDay,endMonth;
                 int row_count;
-                row_count = dt.Rows.Count;
+                // A failed read leaves no table, and then no holiday.
+                row_count = (dt == null) ? 0 : dt.Rows.Count;
                 for (int i = 0; i < row_count; i++)
                 {
                     DataRow dr = dt.Rows[i];
@@ -298,11 +300,12 @@ namespace CallAccountingSystem
                         {
                             if (startMonth == month)
                             {
-                                if ((endDayOffset * startDayOffset) < 0 || (endDayOffset * startDayOffset) == 0)
+                                // The start and end days themselves are holidays.
+                                if ((endDayOffset * startDayOffset) < 0)
                                 {
                                     continue;
                                 }
-                                else if ((endDayOffset * startDayOffset) > 0)
+                                else if ((endDayOffset * startDayOffset) >= 0)
                                 {
                                     return true;
                                 }

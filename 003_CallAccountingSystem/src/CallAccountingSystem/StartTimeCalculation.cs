@@ -72,8 +72,9 @@ namespace CallAccountingSystem
                     time = "0" + time;
                 
                 
-                // StartDate is always written as dd/MM/yy, whatever the input format.
-                startDate = calTime.Date.ToString("dd/MM/yy");
+                // StartDate is always written as dd/MM/yy, whatever the input format and the
+                // machine's date separator.
+                startDate = calTime.Date.ToString("dd/MM/yy", culture);
                 startTime = time;
 
 
