@@ -67,7 +67,7 @@ namespace IxmeNo
         /// <summary>
         /// object to lock when database operations
         /// </summary>
-        private object databaseLock = new object();
+        private static object databaseLock = new object();
         #endregion
 
         #region OnPreLoad

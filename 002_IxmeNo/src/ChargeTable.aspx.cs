@@ -23,7 +23,7 @@ namespace IxmeNo
         public const string Path = "~/module/CallChargeSetting/ChargeTable.aspx";
         public string table = "";
         public string ope = "";
-        private object databaseLock = new Object();
+        private static object databaseLock = new Object();
         public string strFuncTable = "";
         public string strFuncOPE = "";
         public string strFuncLeadingDigits = "";
@@ -888,8 +888,7 @@ namespace IxmeNo
         {
             logger.Debug(DEBUGLOG.CHARGETABLE, "Ln 628", "SaveChargeTable: Start");
             int status = 0;
-            // The lock is per page instance, so it only serialises work within this request; the
-            // transaction is what keeps concurrent saves consistent.
+            // The lock is static, so saves of all requests run one at a time.
             lock (databaseLock)
             {
                 string connstr = SessionData<string>.GetSessionData(this.Page.Session, SessionData<string>.APPLICATION_CONNECTION_STRING, SessionData<string>.DEFAULT_APPLICATION_CONNECTION_STRING);

@@ -27,7 +27,7 @@ namespace IxmeNo
         protected Label lbl_footer;
         Multilingual objMultilingual = new Multilingual();
         Log logger = new Log(WebConst.SETTINGS_INI);
-        readonly Object databaseLock = new Object();
+        static readonly Object databaseLock = new Object();
         string strNextRetry = "", strPassword = "";
         int iInterval = 10, iMaxRetry = 3, iCurrentSession,iRetryCount = 0,iTimeout=600;
         public string callback;
@@ -545,7 +545,7 @@ namespace IxmeNo
 
             string strConnection = SessionData<string>.GetSessionData(this.Page.Session, "APPLICATION_CONNECTION_STRING", SessionData<string>.DEFAULT_APPLICATION_CONNECTION_STRING);
 
-            lock (this.databaseLock)
+            lock (databaseLock)
             {
                 SQLiteConnection conn = new SQLiteConnection(strConnection);
                 try
@@ -593,7 +593,7 @@ namespace IxmeNo
         {
             Boolean blnSaveActive = false;
 
-            lock (this.databaseLock)
+            lock (databaseLock)
             {
                 SQLiteConnection conn = new SQLiteConnection(SessionData<string>.GetSessionData(this.Page.Session, "APPLICATION_CONNECTION_STRING", SessionData<string>.DEFAULT_APPLICATION_CONNECTION_STRING));
                 try

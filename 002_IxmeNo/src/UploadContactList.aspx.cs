@@ -21,7 +21,7 @@ namespace IxmeNo
     {
         public const String Path = "~/module/ContactList/UploadContactList.aspx";
 
-        private object databaseLock = new object();
+        private static object databaseLock = new object();
 
         protected override void OnPreLoad(EventArgs e)
         {
@@ -191,9 +191,8 @@ namespace IxmeNo
         {        
             logger.Debug(DEBUGLOG.UPLOAD, "Ln 162", "SaveContactListToDatabase: Start");
             int status = 0;
-            // The lock is an instance field and each request gets its own page object, so it never
-            // serializes two requests against each other; concurrent writers are told apart by the
-            // Busy and Locked handling below.
+            // The lock is static, so saves of all requests run one at a time; other writers (the
+            // service) are told apart by the Busy and Locked handling below.
             lock (databaseLock)
             {
                 String str = SessionData<String>.GetSessionData(Page.Session, "APPLICATION_CONNECTION_STRING",

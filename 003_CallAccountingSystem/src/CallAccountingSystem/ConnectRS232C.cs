@@ -113,7 +113,7 @@ namespace CallAccountingSystem
             ParityBit = parity;
             DataBit = dtBit;
 
-            // Stored as read (1 or 2 are the StopBits values), so the connection still matches
+            // Stored as read (1, 2 or 3 are the StopBits values), so the connection still matches
             // its listRS232Info entry in Clear_RSConnections.
             StopBit = stBit;
 
