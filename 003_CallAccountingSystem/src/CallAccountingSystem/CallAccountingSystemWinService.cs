@@ -1303,13 +1303,15 @@ namespace CallAccountingSystem
                                     if (connectLan[loop].ClientSock != null)
                                     {
                                         // The socket is closed before the thread is aborted, so a
-                                        // blocked read ends promptly.
-                                        connectLan[loop].ClientSock.Close();
+                                        // blocked read ends promptly. The field is cleared first,
+                                        // so that read does not take the session for one the PBX
+                                        // ended and ask to reconnect.
+                                        Socket clientSock = connectLan[loop].ClientSock;
+                                        connectLan[loop].ClientSock = null;
+                                        clientSock.Close();
 
                                         // @LogData: log info into ca_caw.log
                                         objLog.Debug("Web Server Window service", "Clear_LANConnections", "833", "PBX " + Convert.ToString(loop + 1) + " connection cleared.");
-
-                                        connectLan[loop].ClientSock = null;
                                     }
 
                                     if (connectLan[loop].ConnectThread != null)
@@ -1367,9 +1369,10 @@ namespace CallAccountingSystem
                             {
                                 if (connectLan[loop].ClientSock != null)
                                 {
-                                    connectLan[loop].ClientSock.Close();
-
+                                    // Cleared before the close, as in the single clear above.
+                                    Socket clientSock = connectLan[loop].ClientSock;
                                     connectLan[loop].ClientSock = null;
+                                    clientSock.Close();
                                 }
 
                                 if (connectLan[loop].ConnectThread != null)
