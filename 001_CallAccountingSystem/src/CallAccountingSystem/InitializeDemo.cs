@@ -34,14 +34,12 @@ namespace CallAccountingSystem
             {
                 deleteFile();
                 cloneFile();
-                if (File.Exists(ConstantValue.databasePath_demo))
-                    copyUserTable();
+                copyUserTable();
             }
             else if (!exist_demodb && exist_backup == true)
             {
                 cloneFile();
-                if (File.Exists(ConstantValue.databasePath_demo))
-                    copyUserTable();         
+                copyUserTable();         
             }
             else if(exist_demodb && !exist_backup)
             {
@@ -53,10 +51,13 @@ namespace CallAccountingSystem
 
         /// <summary>
         /// Copies every row of Users from the live database into the demo database, replacing the
-        /// demo's first row. Both files are opened with the same password.
+        /// demo's rows. Both files are opened with the same password. Nothing is copied when a
+        /// failed clone left no demo database.
         /// </summary>
         public static void copyUserTable()
         {
+            if (!File.Exists(ConstantValue.databasePath_demo))
+                return;
             Log log = new Log(ConstantValue.INIPath);
             Multilingual multi = new Multilingual();
 
